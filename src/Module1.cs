@@ -1,0 +1,1255 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Threading;
+
+internal partial class Module1
+{
+	internal unsafe static std.hu* SetStoredPointer(std.hu* holder, std._Facet_base* _Ptr)
+	{
+		*(std._Facet_base**)holder = _Ptr;
+		return holder;
+	}
+
+	internal unsafe static std._Facet_base* ReleaseStoredPointer(std.hu* holder)
+	{
+		// Ownership moves to the caller. The holder is left null so the pointer is not released
+		// twice.
+		std._Facet_base* result = *(std._Facet_base**)holder;
+		*(std._Facet_base**)holder = null;
+		return result;
+	}
+
+	internal unsafe static std.ic* InitFromPointerReference(std.ic* holder, std._Zero_then_variadic_args_t tag, std._Facet_base** source)
+	{
+		*(long*)holder = *(long*)source;
+		return holder;
+	}
+
+	internal unsafe static std._Facet_base* ExchangePointer(std._Facet_base** _Val, void** _New_val)
+	{
+		// Returns the old pointer and stores the 8-byte value read from _New_val.
+		std._Facet_base* result = *_Val;
+		*(long*)_Val = *(long*)_New_val;
+		return result;
+	}
+
+	internal unsafe static std.hf* PassThroughHf(std.hf* _Val)
+	{
+		return _Val;
+	}
+
+	internal unsafe static std.ii* AsIiPointer(std.ic* holder)
+	{
+		return (std.ii*)holder;
+	}
+
+	internal unsafe static std.mp* AsMpPointer(std.mm* holder)
+	{
+		return (std.mp*)holder;
+	}
+
+	internal unsafe static std._Facet_base** PassThroughFacetPointer(std._Facet_base** _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static std.mn* PassThroughMn(std.mn* _Ptr)
+	{
+		return _Ptr;
+	}
+
+	internal unsafe static void DestroyNode(std.mp* allocator, std.mn* _Ptr)
+	{
+		cfr(_Ptr);
+	}
+
+	internal unsafe static std.mp* AsMpFromMr(std.mr* holder)
+	{
+		return (std.mp*)holder;
+	}
+
+	internal unsafe static void* DestroyNodeWithDelete(std.mn* node, uint flags)
+	{
+		cfr(node);
+		// The low bit of flags decides whether the storage is released. The destructor call runs
+		// regardless.
+		if ((flags & 1) != 0)
+		{
+			delete(node, 24uL);
+		}
+
+		return node;
+	}
+
+	internal unsafe static void DestroyNodeValue(std.mn* node)
+	{
+		cfr(node);
+	}
+
+	internal unsafe static void DestroyWideRange(ushort* _First, ushort* _Last, std.ms* _Al)
+	{
+	}
+
+	internal unsafe static std.ms* AsAllocatorFromMn(std.mn* node)
+	{
+		return (std.ms*)node;
+	}
+
+	internal unsafe static std.ms* AsAllocatorFromMt(std.mt* holder)
+	{
+		return (std.ms*)holder;
+	}
+
+	/// <summary>
+	/// Placement form: nothing is allocated, size is ignored, and the object is built at _Where.
+	/// </summary>
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, j.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, o.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static uint GetCapabilities(GeographicLib.GravityCircle* circle)
+	{
+		return (uint)(*(int*)circle);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool HasCapabilities(GeographicLib.GravityCircle* circle, uint testcaps)
+	{
+		// True only when every bit of testcaps is set. A testcaps of 0 always returns true.
+		return (*(uint*)circle & testcaps) == testcaps;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, at.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsPositiveValue(GeographicLib.NormalGravity* gravity)
+	{
+		return *(double*)gravity > 0.0;
+	}
+
+	internal unsafe static double GetPositiveOrDefault(GeographicLib.NormalGravity* gravity)
+	{
+		double value = *(double*)gravity;
+		// A zero or negative stored value is replaced by ctg().
+		return value > 0.0 ? value : ctg();
+	}
+
+	internal unsafe static double GetAcceleration(GeographicLib.GravityModel* model, double X, double Y, double Z, double* deltaX, double* deltaY, double* deltaZ)
+	{
+		return cze(model, X, Y, Z, deltaX, deltaY, deltaZ, _DisturbanceIn: true, _gradp: true);
+	}
+
+	internal unsafe static std.cr* AsBaseGravityModel(GeographicLib.GravityModel* model)
+	{
+		return (std.cr*)model;
+	}
+
+	internal unsafe static void* DestroyGravityModel(GeographicLib.GravityModel* model, uint flags)
+	{
+		chh(model);
+		if ((flags & 1) != 0)
+		{
+			delete(model, 736uL);
+		}
+
+		return model;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, bm.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, an.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static void ConvertGeodeticToLocal(GeographicLib.LocalCartesian* local, double lat, double lon, double h, double* x, double* y, double* z)
+	{
+		czj(local, lat, lon, h, x, y, z, null);
+	}
+
+	internal unsafe static void ConvertLocalToGeodetic(GeographicLib.LocalCartesian* local, double x, double y, double z, double* lat, double* lon, double* h)
+	{
+		czi(local, x, y, z, lat, lon, h, null);
+	}
+
+	internal unsafe static double GetPositiveOrDefaultLocal(GeographicLib.LocalCartesian* local)
+	{
+		double value = *(double*)local;
+		// Same rule as GetPositiveOrDefault: a value that is not positive gives ctg().
+		return value > 0.0 ? value : ctg();
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, bh.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static void ComputeCircleField(GeographicLib.MagneticCircle* circle, double lon, double* Bx, double* By, double* Bz, double* Bxt, double* Byt, double* Bzt)
+	{
+		czl(circle, lon, _diffp: true, Bx, By, Bz, Bxt, Byt, Bzt);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsRadiusPositive(GeographicLib.MagneticCircle* circle)
+	{
+		return *(double*)circle > 0.0;
+	}
+
+	internal unsafe static double GetRadiusOrDefault(GeographicLib.MagneticCircle* circle)
+	{
+		double value = *(double*)circle;
+		// A radius that is not positive gives ctg().
+		return value > 0.0 ? value : ctg();
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, ap.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static void ComputeModelField(GeographicLib.MagneticModel* model, double t, double lat, double lon, double h, double* Bx, double* By, double* Bz, double* Bxt, double* Byt, double* Bzt)
+	{
+		czq(model, t, lat, lon, h, _diffp: true, Bx, By, Bz, Bxt, Byt, Bzt);
+	}
+
+	internal unsafe static std.cr* AsBaseMagneticModel(GeographicLib.MagneticModel* model)
+	{
+		return (std.cr*)model;
+	}
+
+	internal unsafe static void* DestroyMagneticModel(GeographicLib.MagneticModel* model, uint flags)
+	{
+		ciu(model);
+		if ((flags & 1) != 0)
+		{
+			delete(model, 400uL);
+		}
+
+		return model;
+	}
+
+	internal unsafe static void DestroyElements(std.nb* elements)
+	{
+		cix(elements);
+	}
+
+	internal unsafe static void DestroyElementsBlock(std.nc* elements)
+	{
+		ciy(elements);
+	}
+
+	internal unsafe static void DestroySphericalHarmonicRange(GeographicLib.SphericalHarmonic* _First, GeographicLib.SphericalHarmonic* _Last, std.nd* _Al)
+	{
+	}
+
+	internal unsafe static std.nd* AsNdPointer(std.nb* holder)
+	{
+		return (std.nd*)holder;
+	}
+
+	internal unsafe static std.ne* AsNePointer(std.nc* holder)
+	{
+		return (std.ne*)holder;
+	}
+
+	internal unsafe static std.gu* PassThroughGu(std.gu* _Ptr)
+	{
+		return _Ptr;
+	}
+
+	internal unsafe static void DestroyGuNode(std.ne* allocator, std.gu* _Ptr)
+	{
+		bra(_Ptr);
+	}
+
+	internal unsafe static std.nd* AsNdFromNg(std.ng* holder)
+	{
+		return (std.nd*)holder;
+	}
+
+	internal unsafe static std.ne* AsNeFromNh(std.nh* holder)
+	{
+		return (std.ne*)holder;
+	}
+
+	internal unsafe static void* DestroyGuNodeWithDelete(std.gu* node, uint flags)
+	{
+		bra(node);
+		if ((flags & 1) != 0)
+		{
+			delete(node, 24uL);
+		}
+
+		return node;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, az.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal static double GetWgsSemiMajorAxis()
+	{
+		// WGS84 equatorial radius in metres.
+		return 6378137.0;
+	}
+
+	internal static double GetWgsFlattening()
+	{
+		// WGS84 flattening, 1/298.257223563.
+		return 0.0033528106647474805;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, ag.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool AlwaysFalse()
+	{
+		return false;
+	}
+
+	internal unsafe static tm* gmtime(long* _Time)
+	{
+		return _gmtime64(_Time);
+	}
+
+	internal unsafe static long GetCurrentUnixTime(long* _Time)
+	{
+		return _time64(_Time);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool IsOnOrAfterGregorianReform(int y, int m, int d)
+	{
+		return (y * 100 + m) * 100 + d >= 17520914;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool IsOnOrAfterGregorianSerial(int s)
+	{
+		return s >= 639799;
+	}
+
+	/// <summary>
+	/// Dates are packed as (y*100+m)*100+d, so 1752-09-14 becomes 17520914 and compares in date
+	/// order only while m and d stay below 100. The Gregorian correction applies from that packed
+	/// value on, and Julian rules apply before it.
+	/// </summary>
+	internal static int ToJulianDayNumber(int y, int m, int d)
+	{
+		bool gregorian = (y * 100 + m) * 100 + d >= 17520914;
+		// The year is shifted to start in March, so a leap day falls at its end. March gives
+		// shiftedMonth 12, which is month 0 in the same year; January gives 10, which is month 10
+		// of the previous year.
+		int shiftedMonth = m + 9;
+		y += shiftedMonth / 12 - 1;
+		int month = shiftedMonth % 12;
+		int correction = 0;
+		if (gregorian)
+		{
+			// Integer division truncates toward zero, so these divisions act as floor divisions
+			// only while the shifted year is non-negative.
+			int century = y / 100;
+			correction = century / 4 - century + 2;
+		}
+
+		// (month*153+2)/5 counts the days in the March-based year before the month. Worked
+		// example: 1752-09-14 gives 184 + 639918 - 11 + 14 - 306 = 639799. The Julian date
+		// 1752-09-02 gives 639798, so the two days around the reform stay consecutive.
+		return (month * 153 + 2) / 5 + y * 1461 / 4 + correction + d - 306;
+	}
+
+	internal unsafe static void FromJulianDayNumber(int s, int* y, int* m, int* d)
+	{
+		int century = 0;
+		// 639799 is the serial that ToJulianDayNumber returns for 1752-09-14, so both functions
+		// switch calendars at the same day.
+		bool gregorian = s >= 639799;
+		s += 305;
+		if (gregorian)
+		{
+			s -= 2;
+			// 146097 is the number of days in 400 Gregorian years, so multiplying s by 4 before
+			// dividing yields whole centuries. Example: 639799 becomes 640102 after the offsets,
+			// which gives century 17 and leaves 19190 days.
+			century = (s * 4 + 3) / 146097;
+			s -= century * 146097 / 4;
+		}
+
+		// s*4 overflows int once s passes about 536 million.
+		int year = (s * 4 + 3) / 1461;
+		s -= year * 1461 / 4;
+		year += century * 100;
+		// Months here are still March-based (0 = March). The lines below add the year back for
+		// January and February. Continuing the example: year 52+1700, month 6 and s 197 give
+		// 1752-09-14.
+		int month = (s * 5 + 2) / 153;
+		*d = s - (month * 153 + 2) / 5 + 1;
+		*y = year + (month + 2) / 12;
+		*m = (month + 2) % 12 + 1;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool EqualsString(std.cr* _Left, sbyte* _Right)
+	{
+		return ckw(_Left, _Right);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IteratorNotEquals(std.ke* iterator, std.ke* _Right)
+	{
+		return *(long*)iterator != *(long*)_Right;
+	}
+
+	internal unsafe static std.lc* IncrementIterator(std.lc* iterator)
+	{
+		*(long*)iterator = *(long*)iterator + 1;
+		return iterator;
+	}
+
+	internal unsafe static sbyte* GetIteratorPointer(std.lc* iterator)
+	{
+		return *(sbyte**)iterator;
+	}
+
+	internal unsafe static std.lc* InitIterator(std.lc* iterator, sbyte* pointer, std._Container_base0* container)
+	{
+		*(sbyte**)iterator = pointer;
+		return iterator;
+	}
+
+	internal unsafe static std.cr* PassThroughString(std.cr* _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static sbyte* PassThroughCharPointer(sbyte* _Ptr)
+	{
+		return _Ptr;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IteratorEquals(std.ke* iterator, std.ke* _Right)
+	{
+		return *(long*)iterator == *(long*)_Right;
+	}
+
+	internal unsafe static std.ke* IteratorIncrement(std.ke* iterator)
+	{
+		*(long*)iterator = *(long*)iterator + 1;
+		return iterator;
+	}
+
+	internal unsafe static sbyte* IteratorPointer(std.ke* iterator)
+	{
+		return *(sbyte**)iterator;
+	}
+
+	internal unsafe static std.ke* InitCharIterator(std.ke* iterator, sbyte* _Parg, std._Container_base0* _Pstring)
+	{
+		*(sbyte**)iterator = _Parg;
+		return iterator;
+	}
+
+	internal unsafe static std.cr* AssignString(std.cr* target, std.cr* _Right)
+	{
+		// Self-assignment must return early: bre(target) would otherwise act on the same object
+		// that brf then reads from.
+		if (target == _Right)
+		{
+			return target;
+		}
+
+		bre(target);
+		brf(target, _Right);
+		return target;
+	}
+
+	internal unsafe static ulong FindFirstNotOfChars(sbyte* _Haystack, ulong _Haystack_length, sbyte* _Needle, ulong _Needle_length)
+	{
+		return __std_find_first_not_of_trivial_pos_1(_Haystack, _Haystack_length, _Needle, _Needle_length);
+	}
+
+	internal unsafe static std.cr* PassThroughStringValue(std.cr* _Val)
+	{
+		return _Val;
+	}
+
+	internal unsafe static void NoOpSwap(std.dz* _Left, std.dz* _Right)
+	{
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool AlwaysTrue(std.dz* _Lhs, std.dz* _Rhs)
+	{
+		return true;
+	}
+
+	internal unsafe static void NoOpIteratorAssign(std.ke* iterator, std.ke* _Right)
+	{
+	}
+
+	internal unsafe static std.dz* SelectFirstArgument(std.cr* owner, std.dz* allocator)
+	{
+		return allocator;
+	}
+
+	internal unsafe static std.dz* PassThroughDz(std.dz* _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static ulong FindLastNotChar(sbyte* _First, sbyte* _Last, sbyte _Ch)
+	{
+		return __std_find_last_not_ch_pos_1(_First, _Last, (byte)_Ch);
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, l.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, ar.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static void ForwardProjection(double lat, double lon, double* x, double* y, double* gamma, double* k)
+	{
+		// Forward adds 400000 to x and dak() to y, and ReverseProjection removes the same two
+		// offsets before its call. Both must change together or round trips drift.
+		cpg(dal(), -2.0, lat, lon, x, y, gamma, k);
+		*x = *x + 400000.0;
+		double northing = *y;
+		*y = dak() + northing;
+	}
+
+	internal unsafe static void ReverseProjection(double x, double y, double* lat, double* lon, double* gamma, double* k)
+	{
+		// Offsets are removed in the reverse order of ForwardProjection.
+		y = y - dak();
+		cph(dal(), -2.0, x - 400000.0, y, lat, lon, gamma, k);
+	}
+
+	internal static double GetEquatorialRadiusConstant()
+	{
+		return Math.Pow(10.0, -0.51598397) * 20923713.0;
+	}
+
+	internal static double GetEccentricityConstant()
+	{
+		return 0.0033408506415663415;
+	}
+
+	internal static double GetScaleFactorConstant()
+	{
+		return Math.Pow(10.0, -0.0001732);
+	}
+
+	internal static double GetLatitudeLimit()
+	{
+		return 49.0;
+	}
+
+	internal static double GetPolarLatitudeFlag()
+	{
+		return -2.0;
+	}
+
+	internal static double GetSouthFalseNorthing()
+	{
+		return -100000.0;
+	}
+
+	internal static double GetFalseEasting()
+	{
+		return 400000.0;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, am.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static double GetPolarMajorRadius(GeographicLib.PolarStereographic* projection)
+	{
+		return *(double*)projection;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, bg.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static double GetRhumbEllipsoidRadius(GeographicLib.Rhumb* rhumb)
+	{
+		return cum((GeographicLib.Ellipsoid*)rhumb);
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, be.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static int GetCoeffValue(GeographicLib.SphericalEngine.coeff* coefficients)
+	{
+		return *(int*)coefficients;
+	}
+
+	internal unsafe static double* GetStoredPointer(std.gt* holder)
+	{
+		return *(double**)holder;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, af.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static int GetCoefficientIndex(GeographicLib.SphericalEngine.coeff* coefficients, int n, int m)
+	{
+		// Index = N*m - (m-1)*m/2 + n, where N is the first int of coefficients. Successive m
+		// start N-m entries apart. Example: N = 4, m = 2, n = 3 gives 8 - 1 + 3 = 10.
+		return *(int*)coefficients * m - (m - 1) * m / 2 + n;
+	}
+
+	internal unsafe static GeographicLib.SphericalEngine.coeff* AsSphericalCoeff(GeographicLib.SphericalHarmonic* harmonic)
+	{
+		return (GeographicLib.SphericalEngine.coeff*)harmonic;
+	}
+
+	internal unsafe static std.gt* ClearPointer(std.gt* holder)
+	{
+		*(long*)holder = 0L;
+		return holder;
+	}
+
+	internal unsafe static std.gt* CopyPointer(std.gu* source, std.gt* target)
+	{
+		*(long*)target = *(long*)source;
+		return target;
+	}
+
+	internal unsafe static void SetNodeValue(std.gu* node, double* _Val)
+	{
+		cnz(node, _Val);
+	}
+
+	internal unsafe static std.hv* PassThroughHv(std.hv* _Val)
+	{
+		return _Val;
+	}
+
+	internal unsafe static std.gv* PassThroughGv(std.gv* _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static double* ExchangeDoublePointer(double** _Val, void** _New_val)
+	{
+		double* result = *_Val;
+		*(long*)_Val = *(long*)_New_val;
+		return result;
+	}
+
+	internal unsafe static double* PassThroughDoublePointer(double* _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static void AssignDouble(double* _Obj, double* value)
+	{
+		*_Obj = *value;
+	}
+
+	internal unsafe static void AssignDoubleAtPointer(std.gv* allocator, double* _Ptr, double* value)
+	{
+		*_Ptr = *value;
+	}
+
+	internal unsafe static double* DereferenceDoublePointer(double** _It)
+	{
+		return *_It;
+	}
+
+	internal unsafe static void NoOpDoubleRange(std.gu* node, double* first, double* last)
+	{
+	}
+
+	internal unsafe static double* PassThroughDoublePointerVal(double* _Val)
+	{
+		return _Val;
+	}
+
+	internal unsafe static double* PassThroughDoubleArg(double* _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static double* PassThroughDoubleArgAlt(double* _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static void AssignDoubleThroughGv(std.gv* allocator, double* _Ptr, double* value)
+	{
+		*_Ptr = *value;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, ad.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static GeographicLib.SphericalEngine.coeff* AsSphericalCoeffFirst(GeographicLib.SphericalHarmonic1* harmonic)
+	{
+		return (GeographicLib.SphericalEngine.coeff*)harmonic;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, ac.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static GeographicLib.SphericalEngine.coeff* AsSphericalCoeffSecond(GeographicLib.SphericalHarmonic2* harmonic)
+	{
+		return (GeographicLib.SphericalEngine.coeff*)harmonic;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, bb.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static double GetTransverseMercatorRadius(GeographicLib.TransverseMercator* projection)
+	{
+		return *(double*)projection;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, bi.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, ax.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, ao.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal static double GetResolutionForPrecision(int prec)
+	{
+		int divisions;
+		// Zero or negative prec gives 1/2, prec 1 gives 1/4, and anything above gives 1/12.
+		if (prec <= 0)
+		{
+			divisions = 2;
+		}
+		else if (prec != 1)
+		{
+			divisions = 12;
+		}
+		else
+		{
+			divisions = 4;
+		}
+
+		return 1.0 / divisions;
+	}
+
+	internal static int GetDigitsForResolution(double res)
+	{
+		// The sign is ignored. 0.5 and above gives 0 digits, 0.25 and above gives 1, and smaller
+		// values give 2.
+		res = Math.Abs(res);
+		if (0.5 <= res)
+		{
+			return 0;
+		}
+
+		if (0.25 <= res)
+		{
+			return 1;
+		}
+
+		return 2;
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, r.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal static int GetPrecisionForResolution(double res)
+	{
+		res = Math.Abs(res);
+		for (int prec = 0; prec < 11; prec++)
+		{
+			// prec 1 is skipped, so it is never returned. When no prec below 11 qualifies, 11 is
+			// returned.
+			if (prec != 1 && cps(prec) <= res)
+			{
+				return prec;
+			}
+		}
+
+		return 11;
+	}
+
+	internal static double RaiseToPower(double _Left, int _Right)
+	{
+		return Math.Pow(_Left, _Right);
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, q.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	internal unsafe static void RhumbDirect(GeographicLib.Rhumb* rhumb, double lat1, double lon1, double azi12, double s12, double* lat2, double* lon2, double* S12)
+	{
+		// RhumbLineDirect passes the same mask, so both direct forms fill the same outputs.
+		dcx(rhumb, lat1, lon1, azi12, s12, 16768u, lat2, lon2, S12);
+	}
+
+	internal unsafe static void RhumbInverse(GeographicLib.Rhumb* rhumb, double lat1, double lon1, double lat2, double lon2, double* s12, double* azi12, double* S12)
+	{
+		dcw(rhumb, lat1, lon1, lat2, lon2, 17920u, s12, azi12, S12);
+	}
+
+	internal unsafe static void RhumbLineDirect(GeographicLib.RhumbLine* line, double s12, double* lat2, double* lon2, double* S12)
+	{
+		dcv(line, s12, 16768u, lat2, lon2, S12);
+	}
+
+	internal unsafe static void* PlacementNew(ulong size, void* _Where, bo.__clr_placement_new_t tag)
+	{
+		return _Where;
+	}
+
+	[SecurityCritical]
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+	internal unsafe static void __ehvec_dtor(void* ptr, ulong size, int count, delegate*<void*, void> destructor)
+	{
+		__ehvec_dtor(ptr, size, (ulong)count, destructor);
+	}
+
+	internal static void ThrowNestedModuleLoadError(Exception innerException, Exception nestedException)
+	{
+		throw new CppRuntime.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+	}
+
+	internal static void ThrowModuleLoadError(string errorMessage)
+	{
+		throw new CppRuntime.ModuleLoadException(errorMessage);
+	}
+
+	internal static void ThrowModuleLoadError(string errorMessage, Exception innerException)
+	{
+		throw new CppRuntime.ModuleLoadException(errorMessage, innerException);
+	}
+
+	internal static void RegisterUninitializer(EventHandler handler)
+	{
+		CppRuntime.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool __scrt_is_safe_for_managed_code()
+	{
+		uint reason = __scrt_native_dllmain_reason;
+		return reason > 1u;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static int NoOpCallback(void* cookie)
+	{
+		GC.KeepAlive(int.MaxValue);
+		return 0;
+	}
+
+	[SecuritySafeCritical]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool ShouldRunStartupCleanup()
+	{
+		return (cql() && !bja)
+			|| (cqm() && !bjg && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_state___uninitialized);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool IsRuntimeInitialized()
+	{
+		return biy;
+	}
+
+	internal static void ResetCounter()
+	{
+		bjc = 0;
+	}
+
+	internal static void ResetBit()
+	{
+		bit = 0;
+	}
+
+	internal static void ResetFlag()
+	{
+		bje = false;
+	}
+
+	internal static void ResetRegistrationProgress()
+	{
+		bjf = CppRuntime.Progress.NotStarted;
+	}
+
+	internal static void ResetAppDomainProgress()
+	{
+		biv = CppRuntime.Progress.NotStarted;
+	}
+
+	internal static void ResetUnloadProgress()
+	{
+		bjh = CppRuntime.Progress.NotStarted;
+	}
+
+	internal static void ResetInitializationProgress()
+	{
+		bix = CppRuntime.Progress.NotStarted;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static void ReportAppDomainInitFailure(CppRuntime.LanguageSupport* support)
+	{
+		SetErrorMessage((oa*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		cqp();
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static void ReportUnloadRegistrationFailure(CppRuntime.LanguageSupport* support)
+	{
+		SetErrorMessage((oa*)support, "The C++ module failed to load during registration for the unload events.\n");
+		RegisterUninitializer(UnloadEventHandler);
+	}
+
+	[SecurityCritical]
+	internal static void OnAppExit()
+	{
+		_app_exit_callback();
+	}
+
+	[SecurityCritical]
+	internal unsafe static int ExitCleanup(void* cookie)
+	{
+		_exit_callback();
+		bja = false;
+		// _cexit runs only when bjd is set, and the startup state is reset alongside it so a later
+		// start sees an uninitialized runtime.
+		if (bjd)
+		{
+			_cexit();
+			__scrt_current_native_startup_state = __scrt_native_startup_state.__scrt_native_startup_state___uninitialized;
+			bjd = false;
+		}
+
+		bjg = false;
+		return 0;
+	}
+
+	[SecurityCritical]
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+	[PrePrepareMethod]
+	internal static void UnloadEventHandler(object sender, EventArgs args)
+	{
+		// Exchange on bit lets only the first caller run the body, even if several unload events
+		// fire. Nothing runs while bjc is 0.
+		if (bjc != 0 && Interlocked.Exchange(ref bit, 1) == 0)
+		{
+			// The decrement comes before OnAppExit because it decides whether this caller is the
+			// last user. Only the last user calls crg().
+			bool lastUser = Interlocked.Decrement(ref bjb) == 0;
+			OnAppExit();
+			if (lastUser)
+			{
+				crg();
+			}
+		}
+	}
+
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static void HandleUnloadException(CppRuntime.LanguageSupport* support, Exception innerException)
+	{
+		try
+		{
+			// Any failure during this cleanup is wrapped together with the original exception, so
+			// the first cause is kept.
+			bool lastUser = Interlocked.Decrement(ref bjb) == 0;
+			OnAppExit();
+			if (lastUser)
+			{
+				crg();
+			}
+		}
+		catch (Exception nestedException)
+		{
+			ThrowNestedModuleLoadError(innerException, nestedException);
+		}
+		catch
+		{
+			ThrowNestedModuleLoadError(innerException, null);
+		}
+	}
+
+	[SecurityCritical]
+	internal unsafe static CppRuntime.LanguageSupport* AllocateHandle(CppRuntime.LanguageSupport* support)
+	{
+		AllocateGcHandle((oa*)support);
+		return support;
+	}
+
+	[SecurityCritical]
+	internal unsafe static void FreeHandle(CppRuntime.LanguageSupport* support)
+	{
+		FreeGcHandle((oa*)support);
+	}
+
+	[DebuggerStepThrough]
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+	[SecurityCritical]
+	internal unsafe static void InitializeModuleWithCleanup(CppRuntime.LanguageSupport* support)
+	{
+		bool cleanupNeeded = false;
+		RuntimeHelpers.PrepareConstrainedRegions();
+		try
+		{
+			SetErrorMessage((oa*)support, "The C++ module failed to load.\n");
+			RuntimeHelpers.PrepareConstrainedRegions();
+			try
+			{
+			}
+			finally
+			{
+				// The increment and the flag are set together in a finally of a constrained
+				// region, so an asynchronous abort cannot leave bjb raised without cleanupNeeded
+				// recording it.
+				Interlocked.Increment(ref bjb);
+				cleanupNeeded = true;
+			}
+			crd(support);
+		}
+		catch (Exception ex)
+		{
+			// Undo the bjb increment only if it happened. The error thrown next carries whatever
+			// message the support handle holds at that point, so a later SetErrorMessage changes
+			// the text reported.
+			if (cleanupNeeded)
+			{
+				HandleUnloadException(support, ex);
+			}
+			ThrowModuleLoadError(GetErrorMessage((oa*)support), ex);
+		}
+		catch
+		{
+			if (cleanupNeeded)
+			{
+				HandleUnloadException(support, null);
+			}
+			ThrowModuleLoadError(GetErrorMessage((oa*)support), null);
+		}
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static string GetErrorMessage(oa* handleHolder)
+	{
+		// The holder's first 8 bytes store a GCHandle. AllocateGcHandle creates it with a null
+		// target, and SetErrorMessage replaces the target.
+		nint value = new IntPtr(*(long*)handleHolder);
+		GCHandle gCHandle = (GCHandle)value;
+		return (string)gCHandle.Target;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static oa* SetErrorMessage(oa* handleHolder, string t)
+	{
+		nint value = new IntPtr(*(long*)handleHolder);
+		GCHandle gCHandle = (GCHandle)value;
+		gCHandle.Target = t;
+		return handleHolder;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static void FreeGcHandle(oa* handleHolder)
+	{
+		nint value = new IntPtr(*(long*)handleHolder);
+		GCHandle gCHandle = (GCHandle)value;
+		gCHandle.Free();
+		*(long*)handleHolder = 0L;
+	}
+
+	[SecuritySafeCritical]
+	[DebuggerStepThrough]
+	internal unsafe static oa* AllocateGcHandle(oa* handleHolder)
+	{
+		// The target stays null until SetErrorMessage assigns a string.
+		IntPtr value = (nint)GCHandle.Alloc(null);
+		*(void**)handleHolder = value.ToPointer();
+		return handleHolder;
+	}
+
+	internal unsafe static void* AllocateMemory(ulong _Size)
+	{
+		long num;
+		// _Size is unsigned, so this only catches 0. A zero request becomes 1 byte so malloc is
+		// never asked for zero. A null result goes to cul() before returning.
+		if (_Size <= 0)
+		{
+			num = 1L;
+		}
+		else
+		{
+			num = (long)_Size;
+		}
+
+		void* ptr = malloc((ulong)num);
+		if (ptr == null)
+		{
+			cul();
+		}
+
+		return ptr;
+	}
+
+	internal unsafe static void FreeMemory(void* _Ptr)
+	{
+		free(_Ptr);
+	}
+
+	internal unsafe static void FreeFacetRegistry(std._Fac_tidy_reg_t* registry)
+	{
+		while (blf != null)
+		{
+			// The head is advanced before the node is destroyed and freed, because the next
+			// pointer sits in the node's first field.
+			std._Fac_node* node = blf;
+			blf = *(std._Fac_node**)blf;
+			crr(node);
+			free(node);
+		}
+	}
+
+	internal unsafe static void* DestroyFacetNode(std._Fac_node* node, uint flags)
+	{
+		crr(node);
+		if ((flags & 1) != 0)
+		{
+			// Bit 1 of flags frees the storage, and bit 4 then chooses delete over free. The node
+			// is destroyed in every case.
+			if ((flags & 4) == 0)
+			{
+				free(node);
+			}
+			else
+			{
+				delete(node, 16uL);
+			}
+		}
+
+		return node;
+	}
+
+	internal unsafe static void RegisterAtExit()
+	{
+		_atexit_m(&crx);
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static ValueType GetStoredObject()
+	{
+		// A zero blp means nothing is stored, so null is returned instead of a boxed handle.
+		if (blp != 0L)
+		{
+			nint value = new IntPtr(blp);
+			return GCHandle.FromIntPtr(value);
+		}
+
+		return null;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static void SetStoredObject(object value)
+	{
+		// blp is cleared before csb stores the new value.
+		blp = 0L;
+		csb(value);
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool HasStoredObject()
+	{
+		return csc() != null;
+	}
+
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal static void IncrementUsage()
+	{
+		// The first use creates the object and restarts the count at 0 before incrementing.
+		if (!HasStoredObject())
+		{
+			SetStoredObject(new object());
+			blq = 0;
+		}
+
+		blq++;
+	}
+
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal static void DecrementUsage()
+	{
+		blq--;
+		// csd() runs when the count returns to zero.
+		if (blq == 0)
+		{
+			csd();
+		}
+	}
+
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal static void EnterMonitor()
+	{
+		Monitor.Enter(csc());
+	}
+}

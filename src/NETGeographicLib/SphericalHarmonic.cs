@@ -1,0 +1,108 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+
+namespace NETGeographicLib
+{
+  public class SphericalHarmonic : System.IDisposable
+  {
+    public enum Normalization
+    {
+      FULL,
+      SCHMIDT,
+    }
+
+    private unsafe GeographicLib.SphericalHarmonic* m_pSphericalHarmonic;
+
+    private unsafe std.DoubleVector* m_C;
+    private unsafe std.DoubleVector* m_S;
+
+    private unsafe void
+    FreeNative()
+    {
+      GeographicLib.SphericalHarmonic* pSphericalHarmonic = m_pSphericalHarmonic;
+
+      // Each pointer is nulled after release, so repeated calls never delete the same memory
+      // twice.
+      if (pSphericalHarmonic != null)
+      {
+        Module1.@delete(pSphericalHarmonic, 48);
+
+        m_pSphericalHarmonic = (GeographicLib.SphericalHarmonic*)(0);
+      }
+      std.DoubleVector* pC = m_C;
+
+      if (pC != null)
+      {
+        // The vector's contents are destroyed before its 24-byte holder is deleted.
+        Module1.DestroyVector(pC);
+
+        Module1.@delete(pC, 24);
+
+        m_C = (std.DoubleVector*)(0);
+      }
+      std.DoubleVector* pS = m_S;
+
+      if (pS != null)
+      {
+        Module1.DestroyVector(pS);
+
+        Module1.@delete(pS, 24);
+
+        m_S = (std.DoubleVector*)(0);
+      }
+    }
+
+    private void
+    Destroy()
+    {
+      FreeNative();
+    }
+
+    public unsafe double
+    HarmonicSum(double x, double y, double z)
+    {
+      double result = Module1.EvaluateHarmonicSum(m_pSphericalHarmonic, x, y, z);
+      // Keeps this object reachable until the native call returns, so finalization cannot free the
+      // native object mid-call.
+      GC.KeepAlive(this);
+      return result;
+    }
+
+    public unsafe SphericalCoefficients
+    Coefficients()
+    {
+      var pC = (GeographicLib.SphericalEngine.coeff*)m_pSphericalHarmonic;
+      var res = new SphericalCoefficients(pC);
+      GC.KeepAlive(this);
+      return res;
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    protected virtual void
+    Dispose([MarshalAs(UnmanagedType.U1)] bool @disposing)
+    {
+      if (@disposing)
+      {
+        // call dtor
+        FreeNative();
+      }
+      else
+      {
+        // call dtor
+        FreeNative();
+      }
+    }
+
+    public void
+    Dispose()
+    {
+      Dispose(true);
+      // Native memory is already released, so finalization would have nothing left to do.
+      GC.SuppressFinalize(this);
+      GC.KeepAlive(this);
+    }
+  }
+
+}

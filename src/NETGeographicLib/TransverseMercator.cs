@@ -1,0 +1,70 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+
+namespace NETGeographicLib
+{
+  public class TransverseMercator : System.IDisposable
+  {
+    private unsafe GeographicLib.TransverseMercator* m_pTransverseMercator;
+
+    private unsafe void
+    FreeNative()
+    {
+      GeographicLib.TransverseMercator* pTransverseMercator = m_pTransverseMercator;
+
+      // The pointer is nulled after release, so repeated calls delete only once.
+      if (pTransverseMercator != null)
+      {
+        Module1.@delete(pTransverseMercator, 192);
+
+        m_pTransverseMercator = (GeographicLib.TransverseMercator*)(0);
+      }
+    }
+
+    private void
+    Destroy()
+    {
+      FreeNative();
+    }
+
+    public unsafe double
+    EquatorialRadius
+    {
+      get
+      {
+        // Reads the first double of the native object as the radius, so this depends on that
+        // object's field layout.
+        double result = *(double*)m_pTransverseMercator;
+        // Prevents finalization from freeing the native object before the read completes.
+        GC.KeepAlive(this);
+        return result;
+      }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    protected virtual void
+    Dispose([MarshalAs(UnmanagedType.U1)] bool @disposing)
+    {
+      if (@disposing)
+      {
+        // call dtor
+        FreeNative();
+      }
+      else
+      {
+        // call dtor
+        FreeNative();
+      }
+    }
+
+    public void
+    Dispose()
+    {
+      Dispose(true);
+      GC.SuppressFinalize(this);
+      GC.KeepAlive(this);
+    }
+  }
+}
