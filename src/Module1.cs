@@ -268,14 +268,14 @@ internal partial class Module1
 		return (std.ne*)holder;
 	}
 
-	internal unsafe static std.gu* PassThroughGu(std.gu* _Ptr)
+	internal unsafe static std.DoubleVector* PassThroughGu(std.DoubleVector* _Ptr)
 	{
 		return _Ptr;
 	}
 
-	internal unsafe static void DestroyGuNode(std.ne* allocator, std.gu* _Ptr)
+	internal unsafe static void DestroyGuNode(std.ne* allocator, std.DoubleVector* _Ptr)
 	{
-		bra(_Ptr);
+		DestroyVector(_Ptr);
 	}
 
 	internal unsafe static std.nd* AsNdFromNg(std.ng* holder)
@@ -288,9 +288,9 @@ internal partial class Module1
 		return (std.ne*)holder;
 	}
 
-	internal unsafe static void* DestroyGuNodeWithDelete(std.gu* node, uint flags)
+	internal unsafe static void* DestroyGuNodeWithDelete(std.DoubleVector* node, uint flags)
 	{
-		bra(node);
+		DestroyVector(node);
 		if ((flags & 1) != 0)
 		{
 			delete(node, 24uL);
@@ -643,15 +643,61 @@ internal partial class Module1
 		return holder;
 	}
 
-	internal unsafe static std.gt* CopyPointer(std.gu* source, std.gt* target)
+	internal unsafe static std.gt* CopyPointer(std.DoubleVector* source, std.gt* target)
 	{
 		*(long*)target = *(long*)source;
 		return target;
 	}
 
-	internal unsafe static void SetNodeValue(std.gu* node, double* _Val)
+	internal unsafe static void SetNodeValue(std.DoubleVector* node, double* _Val)
 	{
 		cnz(node, _Val);
+	}
+
+	internal unsafe static std.DoubleVector* CreateVector(double[] values)
+	{
+		std.DoubleVector* vector = (std.DoubleVector*)AllocateMemory(24uL);
+		*vector = default;
+		fixed (double* value = values)
+		{
+			for (int i = 0; i < values.Length; i++)
+			{
+				SetNodeValue(vector, value + i);
+			}
+		}
+
+		return vector;
+	}
+
+	/// <summary>
+	/// Builds a native spherical harmonic: the coefficient sets, each over a new C and a new S vector that are stored in
+	/// the C and S tables, then a and norm. Each set's maximum degree and order are its N.
+	/// </summary>
+	internal unsafe static void* CreateHarmonic(std.DoubleVector** C, std.DoubleVector** S, double a, int norm, params (double[] C, double[] S, int N)[] sets)
+	{
+		GeographicLib.SphericalEngine.coeff* coefficients = (GeographicLib.SphericalEngine.coeff*)AllocateMemory((ulong)(sets.Length * sizeof(GeographicLib.SphericalEngine.coeff) + 16));
+		for (int i = 0; i < sets.Length; i++)
+		{
+			C[i] = CreateVector(sets[i].C);
+			S[i] = CreateVector(sets[i].S);
+			coefficients[i] = new GeographicLib.SphericalEngine.coeff { N = sets[i].N, nmx = sets[i].N, mmx = sets[i].N, C = C[i]->first, S = S[i]->first };
+		}
+
+		double* tail = (double*)(coefficients + sets.Length);
+		tail[0] = a;
+		*(int*)(tail + 1) = norm;
+		return coefficients;
+	}
+
+	/// <summary>Releases each vector of a table of count vectors, then the table.</summary>
+	internal unsafe static void DestroyVectorTable(std.DoubleVector** table, int count)
+	{
+		for (int i = 0; i < count; i++)
+		{
+			DestroyGuNodeWithDelete(table[i], 1u);
+		}
+
+		delete(table, (ulong)(count * sizeof(std.DoubleVector*)));
 	}
 
 	internal unsafe static std.hv* PassThroughHv(std.hv* _Val)
@@ -691,7 +737,7 @@ internal partial class Module1
 		return *_It;
 	}
 
-	internal unsafe static void NoOpDoubleRange(std.gu* node, double* first, double* last)
+	internal unsafe static void NoOpDoubleRange(std.DoubleVector* node, double* first, double* last)
 	{
 	}
 
@@ -810,13 +856,30 @@ internal partial class Module1
 		{
 			// prec 1 is skipped, so it is never returned. When no prec below 11 qualifies, 11 is
 			// returned.
-			if (prec != 1 && cps(prec) <= res)
+			if (prec != 1 && GeorefResolution(prec) <= res)
 			{
 				return prec;
 			}
 		}
 
 		return 11;
+	}
+
+	internal static double GeorefResolution(int prec)
+	{
+		// 15 degrees below precision 0, 1 degree at 0, one minute at 1 and 2, then a tenth of the previous one for
+		// each step above 2. A precision above 11 counts as 11.
+		if (prec < 0)
+		{
+			return 15.0;
+		}
+
+		if (prec == 0)
+		{
+			return 1.0;
+		}
+
+		return 1.0 / 60.0 / Math.Pow(10.0, Math.Max(Math.Min(prec, 11) - 2, 0));
 	}
 
 	internal static double RaiseToPower(double _Left, int _Right)

@@ -11,6 +11,15 @@ namespace NETGeographicLib
     private int m_nmx;
     private int m_mmx;
 
+    internal unsafe SphericalCoefficients(GeographicLib.SphericalEngine.coeff* c)
+    {
+      m_N = c->N;
+      m_nmx = c->nmx;
+      m_mmx = c->mmx;
+      m_C = new Span<Double>(c->C, Csize(m_nmx, m_mmx)).ToArray();
+      m_S = new Span<Double>(c->S, Ssize(m_nmx, m_mmx)).ToArray();
+    }
+
     public int Degree
     {
       get

@@ -18,6 +18,16 @@ namespace NETGeographicLib
     private unsafe std.DoubleVector* m_C;
     private unsafe std.DoubleVector* m_S;
 
+    public unsafe
+    SphericalHarmonic(double[] C, double[] S, int N, double a, Normalization norm)
+    {
+      std.DoubleVector* pC;
+      std.DoubleVector* pS;
+      m_pSphericalHarmonic = (GeographicLib.SphericalHarmonic*)Module1.CreateHarmonic(&pC, &pS, a, (int)norm, (C, S, N));
+      m_C = pC;
+      m_S = pS;
+    }
+
     private unsafe void
     FreeNative()
     {

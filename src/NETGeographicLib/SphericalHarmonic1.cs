@@ -23,6 +23,34 @@ namespace NETGeographicLib
 
     static int m_numCoeffVectors = 2;
 
+    public unsafe
+    SphericalHarmonic1(double[] C, double[] S, int N, double[] C1, double[] S1, int N1, double a, Normalization norm)
+    {
+      m_C = (std.DoubleVector**)Module1.AllocateMemory((ulong)(m_numCoeffVectors * sizeof(std.DoubleVector*)));
+      m_S = (std.DoubleVector**)Module1.AllocateMemory((ulong)(m_numCoeffVectors * sizeof(std.DoubleVector*)));
+      m_pSphericalHarmonic1 = (GeographicLib.SphericalHarmonic1*)Module1.CreateHarmonic(m_C, m_S, a, (int)norm, (C, S, N), (C1, S1, N1));
+    }
+
+    private unsafe void
+    FreeNative()
+    {
+      // The native object holds 2 coefficient sets of 32 bytes, then a and norm.
+      if (m_pSphericalHarmonic1 != null)
+      {
+        Module1.@delete(m_pSphericalHarmonic1, 80);
+
+        m_pSphericalHarmonic1 = (GeographicLib.SphericalHarmonic1*)(0);
+      }
+      if (m_C != null)
+      {
+        Module1.DestroyVectorTable(m_C, m_numCoeffVectors);
+        Module1.DestroyVectorTable(m_S, m_numCoeffVectors);
+
+        m_C = (std.DoubleVector**)(0);
+        m_S = (std.DoubleVector**)(0);
+      }
+    }
+
     private void
     Destroy()
     {

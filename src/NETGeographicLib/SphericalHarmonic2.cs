@@ -23,6 +23,34 @@ namespace NETGeographicLib
 
     static int m_numCoeffVectors = 3;
 
+    public unsafe
+    SphericalHarmonic2(double[] C, double[] S, int N, double[] C1, double[] S1, int N1, double[] C2, double[] S2, int N2, double a, Normalization norm)
+    {
+      m_C = (std.DoubleVector**)Module1.AllocateMemory((ulong)(m_numCoeffVectors * sizeof(std.DoubleVector*)));
+      m_S = (std.DoubleVector**)Module1.AllocateMemory((ulong)(m_numCoeffVectors * sizeof(std.DoubleVector*)));
+      m_pSphericalHarmonic2 = (GeographicLib.SphericalHarmonic2*)Module1.CreateHarmonic(m_C, m_S, a, (int)norm, (C, S, N), (C1, S1, N1), (C2, S2, N2));
+    }
+
+    private unsafe void
+    FreeNative()
+    {
+      // The native object holds 3 coefficient sets of 32 bytes, then a and norm.
+      if (m_pSphericalHarmonic2 != null)
+      {
+        Module1.@delete(m_pSphericalHarmonic2, 112);
+
+        m_pSphericalHarmonic2 = (GeographicLib.SphericalHarmonic2*)(0);
+      }
+      if (m_C != null)
+      {
+        Module1.DestroyVectorTable(m_C, m_numCoeffVectors);
+        Module1.DestroyVectorTable(m_S, m_numCoeffVectors);
+
+        m_C = (std.DoubleVector**)(0);
+        m_S = (std.DoubleVector**)(0);
+      }
+    }
+
     private void
     Destroy()
     {

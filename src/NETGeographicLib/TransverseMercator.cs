@@ -9,6 +9,13 @@ namespace NETGeographicLib
   {
     private unsafe GeographicLib.TransverseMercator* m_pTransverseMercator;
 
+    public unsafe
+    TransverseMercator(double a, double f, double k0)
+    {
+      m_pTransverseMercator = (GeographicLib.TransverseMercator*)Module1.AllocateMemory(192);
+      *m_pTransverseMercator = new GeographicLib.TransverseMercator { a = a, f = f, k0 = k0 };
+    }
+
     private unsafe void
     FreeNative()
     {
