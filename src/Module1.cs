@@ -64,7 +64,7 @@ internal partial class Module1
 
 	internal unsafe static void DestroyNode(std.mp* allocator, std.mn* _Ptr)
 	{
-		cfr(_Ptr);
+		DestroyWideCharVector(_Ptr);
 	}
 
 	internal unsafe static std.mp* AsMpFromMr(std.mr* holder)
@@ -74,7 +74,7 @@ internal partial class Module1
 
 	internal unsafe static void* DestroyNodeWithDelete(std.mn* node, uint flags)
 	{
-		cfr(node);
+		DestroyWideCharVector(node);
 		// The low bit of flags decides whether the storage is released. The destructor call runs
 		// regardless.
 		if ((flags & 1) != 0)
@@ -87,7 +87,7 @@ internal partial class Module1
 
 	internal unsafe static void DestroyNodeValue(std.mn* node)
 	{
-		cfr(node);
+		DestroyWideCharVector(node);
 	}
 
 	internal unsafe static void DestroyWideRange(ushort* _First, ushort* _Last, std.ms* _Al)
@@ -143,13 +143,13 @@ internal partial class Module1
 	internal unsafe static double GetPositiveOrDefault(GeographicLib.NormalGravity* gravity)
 	{
 		double value = *(double*)gravity;
-		// A zero or negative stored value is replaced by ctg().
-		return value > 0.0 ? value : ctg();
+		// A zero or negative stored value is replaced by NaN().
+		return value > 0.0 ? value : NaN();
 	}
 
 	internal unsafe static double GetAcceleration(GeographicLib.GravityModel* model, double X, double Y, double Z, double* deltaX, double* deltaY, double* deltaZ)
 	{
-		return cze(model, X, Y, Z, deltaX, deltaY, deltaZ, _DisturbanceIn: true, _gradp: true);
+		return EvaluateGravityModel(model, X, Y, Z, deltaX, deltaY, deltaZ, _DisturbanceIn: true, _gradp: true);
 	}
 
 	internal unsafe static std.cr* AsBaseGravityModel(GeographicLib.GravityModel* model)
@@ -157,9 +157,9 @@ internal partial class Module1
 		return (std.cr*)model;
 	}
 
-	internal unsafe static void* DestroyGravityModel(GeographicLib.GravityModel* model, uint flags)
+	internal unsafe static void* DestroyGravityModelWithDelete(GeographicLib.GravityModel* model, uint flags)
 	{
-		chh(model);
+		DestroyGravityModel(model);
 		if ((flags & 1) != 0)
 		{
 			delete(model, 736uL);
@@ -180,19 +180,19 @@ internal partial class Module1
 
 	internal unsafe static void ConvertGeodeticToLocal(GeographicLib.LocalCartesian* local, double lat, double lon, double h, double* x, double* y, double* z)
 	{
-		czj(local, lat, lon, h, x, y, z, null);
+		LocalCartesianForward(local, lat, lon, h, x, y, z, null);
 	}
 
 	internal unsafe static void ConvertLocalToGeodetic(GeographicLib.LocalCartesian* local, double x, double y, double z, double* lat, double* lon, double* h)
 	{
-		czi(local, x, y, z, lat, lon, h, null);
+		LocalCartesianReverse(local, x, y, z, lat, lon, h, null);
 	}
 
 	internal unsafe static double GetPositiveOrDefaultLocal(GeographicLib.LocalCartesian* local)
 	{
 		double value = *(double*)local;
-		// Same rule as GetPositiveOrDefault: a value that is not positive gives ctg().
-		return value > 0.0 ? value : ctg();
+		// Same rule as GetPositiveOrDefault: a value that is not positive gives NaN().
+		return value > 0.0 ? value : NaN();
 	}
 
 	internal unsafe static void* PlacementNew(ulong size, void* _Where, bh.__clr_placement_new_t tag)
@@ -202,7 +202,7 @@ internal partial class Module1
 
 	internal unsafe static void ComputeCircleField(GeographicLib.MagneticCircle* circle, double lon, double* Bx, double* By, double* Bz, double* Bxt, double* Byt, double* Bzt)
 	{
-		czl(circle, lon, _diffp: true, Bx, By, Bz, Bxt, Byt, Bzt);
+		EvaluateMagneticCircle(circle, lon, _diffp: true, Bx, By, Bz, Bxt, Byt, Bzt);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -214,8 +214,8 @@ internal partial class Module1
 	internal unsafe static double GetRadiusOrDefault(GeographicLib.MagneticCircle* circle)
 	{
 		double value = *(double*)circle;
-		// A radius that is not positive gives ctg().
-		return value > 0.0 ? value : ctg();
+		// A radius that is not positive gives NaN().
+		return value > 0.0 ? value : NaN();
 	}
 
 	internal unsafe static void* PlacementNew(ulong size, void* _Where, ap.__clr_placement_new_t tag)
@@ -225,7 +225,7 @@ internal partial class Module1
 
 	internal unsafe static void ComputeModelField(GeographicLib.MagneticModel* model, double t, double lat, double lon, double h, double* Bx, double* By, double* Bz, double* Bxt, double* Byt, double* Bzt)
 	{
-		czq(model, t, lat, lon, h, _diffp: true, Bx, By, Bz, Bxt, Byt, Bzt);
+		EvaluateMagneticModel(model, t, lat, lon, h, _diffp: true, Bx, By, Bz, Bxt, Byt, Bzt);
 	}
 
 	internal unsafe static std.cr* AsBaseMagneticModel(GeographicLib.MagneticModel* model)
@@ -233,9 +233,9 @@ internal partial class Module1
 		return (std.cr*)model;
 	}
 
-	internal unsafe static void* DestroyMagneticModel(GeographicLib.MagneticModel* model, uint flags)
+	internal unsafe static void* DestroyMagneticModelWithDelete(GeographicLib.MagneticModel* model, uint flags)
 	{
-		ciu(model);
+		DestroyMagneticModel(model);
 		if ((flags & 1) != 0)
 		{
 			delete(model, 400uL);
@@ -246,12 +246,12 @@ internal partial class Module1
 
 	internal unsafe static void DestroyElements(std.nb* elements)
 	{
-		cix(elements);
+		DestroySphericalHarmonicVector(elements);
 	}
 
 	internal unsafe static void DestroyElementsBlock(std.nc* elements)
 	{
-		ciy(elements);
+		DestroyDoubleVectorVector(elements);
 	}
 
 	internal unsafe static void DestroySphericalHarmonicRange(GeographicLib.SphericalHarmonic* _First, GeographicLib.SphericalHarmonic* _Last, std.nd* _Al)
@@ -411,7 +411,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool EqualsString(std.cr* _Left, sbyte* _Right)
 	{
-		return ckw(_Left, _Right);
+		return EqualsCString(_Left, _Right);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -472,15 +472,15 @@ internal partial class Module1
 
 	internal unsafe static std.cr* AssignString(std.cr* target, std.cr* _Right)
 	{
-		// Self-assignment must return early: bre(target) would otherwise act on the same object
-		// that brf then reads from.
+		// Self-assignment must return early: ReleaseString(target) would otherwise act on the same object
+		// that MoveStringContents then reads from.
 		if (target == _Right)
 		{
 			return target;
 		}
 
-		bre(target);
-		brf(target, _Right);
+		ReleaseString(target);
+		MoveStringContents(target, _Right);
 		return target;
 	}
 
@@ -535,19 +535,19 @@ internal partial class Module1
 
 	internal unsafe static void ForwardProjection(double lat, double lon, double* x, double* y, double* gamma, double* k)
 	{
-		// Forward adds 400000 to x and dak() to y, and ReverseProjection removes the same two
+		// Forward adds 400000 to x and GetGridNorthingOffset() to y, and ReverseProjection removes the same two
 		// offsets before its call. Both must change together or round trips drift.
-		cpg(dal(), -2.0, lat, lon, x, y, gamma, k);
+		TransverseMercatorForward(GetGridProjection(), -2.0, lat, lon, x, y, gamma, k);
 		*x = *x + 400000.0;
 		double northing = *y;
-		*y = dak() + northing;
+		*y = GetGridNorthingOffset() + northing;
 	}
 
 	internal unsafe static void ReverseProjection(double x, double y, double* lat, double* lon, double* gamma, double* k)
 	{
 		// Offsets are removed in the reverse order of ForwardProjection.
-		y = y - dak();
-		cph(dal(), -2.0, x - 400000.0, y, lat, lon, gamma, k);
+		y = y - GetGridNorthingOffset();
+		TransverseMercatorReverse(GetGridProjection(), -2.0, x - 400000.0, y, lat, lon, gamma, k);
 	}
 
 	internal static double GetEquatorialRadiusConstant()
@@ -602,7 +602,7 @@ internal partial class Module1
 
 	internal unsafe static double GetRhumbEllipsoidRadius(GeographicLib.Rhumb* rhumb)
 	{
-		return cum((GeographicLib.Ellipsoid*)rhumb);
+		return GetEllipsoidRadius((GeographicLib.Ellipsoid*)rhumb);
 	}
 
 	internal unsafe static void* PlacementNew(ulong size, void* _Where, be.__clr_placement_new_t tag)
@@ -651,7 +651,7 @@ internal partial class Module1
 
 	internal unsafe static void SetNodeValue(std.DoubleVector* node, double* _Val)
 	{
-		cnz(node, _Val);
+		EmplaceBack(node, _Val);
 	}
 
 	internal unsafe static std.DoubleVector* CreateVector(double[] values)
@@ -895,17 +895,17 @@ internal partial class Module1
 	internal unsafe static void RhumbDirect(GeographicLib.Rhumb* rhumb, double lat1, double lon1, double azi12, double s12, double* lat2, double* lon2, double* S12)
 	{
 		// RhumbLineDirect passes the same mask, so both direct forms fill the same outputs.
-		dcx(rhumb, lat1, lon1, azi12, s12, 16768u, lat2, lon2, S12);
+		RhumbDirectWithMask(rhumb, lat1, lon1, azi12, s12, 16768u, lat2, lon2, S12);
 	}
 
 	internal unsafe static void RhumbInverse(GeographicLib.Rhumb* rhumb, double lat1, double lon1, double lat2, double lon2, double* s12, double* azi12, double* S12)
 	{
-		dcw(rhumb, lat1, lon1, lat2, lon2, 17920u, s12, azi12, S12);
+		RhumbInverseWithMask(rhumb, lat1, lon1, lat2, lon2, 17920u, s12, azi12, S12);
 	}
 
 	internal unsafe static void RhumbLineDirect(GeographicLib.RhumbLine* line, double s12, double* lat2, double* lon2, double* S12)
 	{
-		dcv(line, s12, 16768u, lat2, lon2, S12);
+		RhumbLinePositionWithMask(line, s12, 16768u, lat2, lon2, S12);
 	}
 
 	internal unsafe static void* PlacementNew(ulong size, void* _Where, bo.__clr_placement_new_t tag)
@@ -958,24 +958,24 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool ShouldRunStartupCleanup()
 	{
-		return (cql() && !bja)
-			|| (cqm() && !bjg && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_state___uninitialized);
+		return (HasPerProcess() && !perProcessInitialized)
+			|| (HasNative() && !nativeInitialized && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_state___uninitialized);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsRuntimeInitialized()
 	{
-		return biy;
+		return runtimeInitialized;
 	}
 
-	internal static void ResetCounter()
+	internal static void ResetInitialized()
 	{
-		bjc = 0;
+		initialized = 0;
 	}
 
-	internal static void ResetBit()
+	internal static void ResetUninitialized()
 	{
-		bit = 0;
+		uninitialized = 0;
 	}
 
 	internal static void ResetFlag()
@@ -985,29 +985,29 @@ internal partial class Module1
 
 	internal static void ResetRegistrationProgress()
 	{
-		bjf = CppRuntime.Progress.NotStarted;
+		registrationProgress = CppRuntime.Progress.NotStarted;
 	}
 
 	internal static void ResetAppDomainProgress()
 	{
-		biv = CppRuntime.Progress.NotStarted;
+		appDomainProgress = CppRuntime.Progress.NotStarted;
 	}
 
 	internal static void ResetUnloadProgress()
 	{
-		bjh = CppRuntime.Progress.NotStarted;
+		unloadProgress = CppRuntime.Progress.NotStarted;
 	}
 
 	internal static void ResetInitializationProgress()
 	{
-		bix = CppRuntime.Progress.NotStarted;
+		initializationProgress = CppRuntime.Progress.NotStarted;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static void ReportAppDomainInitFailure(CppRuntime.LanguageSupport* support)
 	{
 		SetErrorMessage((oa*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		cqp();
+		InitializeDefaultAppDomain();
 	}
 
 	[DebuggerStepThrough]
@@ -1028,17 +1028,17 @@ internal partial class Module1
 	internal unsafe static int ExitCleanup(void* cookie)
 	{
 		_exit_callback();
-		bja = false;
-		// _cexit runs only when bjd is set, and the startup state is reset alongside it so a later
+		perProcessInitialized = false;
+		// _cexit runs only when nativeInitializedByModule is set, and the startup state is reset alongside it so a later
 		// start sees an uninitialized runtime.
-		if (bjd)
+		if (nativeInitializedByModule)
 		{
 			_cexit();
 			__scrt_current_native_startup_state = __scrt_native_startup_state.__scrt_native_startup_state___uninitialized;
-			bjd = false;
+			nativeInitializedByModule = false;
 		}
 
-		bjg = false;
+		nativeInitialized = false;
 		return 0;
 	}
 
@@ -1047,17 +1047,17 @@ internal partial class Module1
 	[PrePrepareMethod]
 	internal static void UnloadEventHandler(object sender, EventArgs args)
 	{
-		// Exchange on bit lets only the first caller run the body, even if several unload events
-		// fire. Nothing runs while bjc is 0.
-		if (bjc != 0 && Interlocked.Exchange(ref bit, 1) == 0)
+		// Exchange on uninitialized lets only the first caller run the body, even if several unload events
+		// fire. Nothing runs while initialized is 0.
+		if (initialized != 0 && Interlocked.Exchange(ref uninitialized, 1) == 0)
 		{
 			// The decrement comes before OnAppExit because it decides whether this caller is the
-			// last user. Only the last user calls crg().
-			bool lastUser = Interlocked.Decrement(ref bjb) == 0;
+			// last user. Only the last user calls UninitializeModule().
+			bool lastUser = Interlocked.Decrement(ref userCount) == 0;
 			OnAppExit();
 			if (lastUser)
 			{
-				crg();
+				UninitializeModule();
 			}
 		}
 	}
@@ -1071,11 +1071,11 @@ internal partial class Module1
 		{
 			// Any failure during this cleanup is wrapped together with the original exception, so
 			// the first cause is kept.
-			bool lastUser = Interlocked.Decrement(ref bjb) == 0;
+			bool lastUser = Interlocked.Decrement(ref userCount) == 0;
 			OnAppExit();
 			if (lastUser)
 			{
-				crg();
+				UninitializeModule();
 			}
 		}
 		catch (Exception nestedException)
@@ -1118,16 +1118,16 @@ internal partial class Module1
 			finally
 			{
 				// The increment and the flag are set together in a finally of a constrained
-				// region, so an asynchronous abort cannot leave bjb raised without cleanupNeeded
+				// region, so an asynchronous abort cannot leave userCount raised without cleanupNeeded
 				// recording it.
-				Interlocked.Increment(ref bjb);
+				Interlocked.Increment(ref userCount);
 				cleanupNeeded = true;
 			}
-			crd(support);
+			InitializeLanguageSupport(support);
 		}
 		catch (Exception ex)
 		{
-			// Undo the bjb increment only if it happened. The error thrown next carries whatever
+			// Undo the userCount increment only if it happened. The error thrown next carries whatever
 			// message the support handle holds at that point, so a later SetErrorMessage changes
 			// the text reported.
 			if (cleanupNeeded)
@@ -1190,7 +1190,7 @@ internal partial class Module1
 	{
 		long num;
 		// _Size is unsigned, so this only catches 0. A zero request becomes 1 byte so malloc is
-		// never asked for zero. A null result goes to cul() before returning.
+		// never asked for zero. A null result goes to ThrowBadAlloc() before returning.
 		if (_Size <= 0)
 		{
 			num = 1L;
@@ -1203,7 +1203,7 @@ internal partial class Module1
 		void* ptr = malloc((ulong)num);
 		if (ptr == null)
 		{
-			cul();
+			ThrowBadAlloc();
 		}
 
 		return ptr;
@@ -1216,20 +1216,20 @@ internal partial class Module1
 
 	internal unsafe static void FreeFacetRegistry(std._Fac_tidy_reg_t* registry)
 	{
-		while (blf != null)
+		while (facetRegistryHead != null)
 		{
 			// The head is advanced before the node is destroyed and freed, because the next
 			// pointer sits in the node's first field.
-			std._Fac_node* node = blf;
-			blf = *(std._Fac_node**)blf;
-			crr(node);
+			std._Fac_node* node = facetRegistryHead;
+			facetRegistryHead = *(std._Fac_node**)facetRegistryHead;
+			DestroyFacetNode(node);
 			free(node);
 		}
 	}
 
-	internal unsafe static void* DestroyFacetNode(std._Fac_node* node, uint flags)
+	internal unsafe static void* DestroyFacetNodeWithDelete(std._Fac_node* node, uint flags)
 	{
-		crr(node);
+		DestroyFacetNode(node);
 		if ((flags & 1) != 0)
 		{
 			// Bit 1 of flags frees the storage, and bit 4 then chooses delete over free. The node
@@ -1249,17 +1249,17 @@ internal partial class Module1
 
 	internal unsafe static void RegisterAtExit()
 	{
-		_atexit_m(&crx);
+		_atexit_m(&FreeFacetRegistryAtExit);
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal unsafe static ValueType GetStoredObject()
 	{
-		// A zero blp means nothing is stored, so null is returned instead of a boxed handle.
-		if (blp != 0L)
+		// A zero storedObjectHandle means nothing is stored, so null is returned instead of a boxed handle.
+		if (storedObjectHandle != 0L)
 		{
-			nint value = new IntPtr(blp);
+			nint value = new IntPtr(storedObjectHandle);
 			return GCHandle.FromIntPtr(value);
 		}
 
@@ -1270,9 +1270,9 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void SetStoredObject(object value)
 	{
-		// blp is cleared before csb stores the new value.
-		blp = 0L;
-		csb(value);
+		// storedObjectHandle is cleared before StoreObjectHandle stores the new value.
+		storedObjectHandle = 0L;
+		StoreObjectHandle(value);
 	}
 
 	[DebuggerStepThrough]
@@ -1280,7 +1280,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool HasStoredObject()
 	{
-		return csc() != null;
+		return GetStoredObjectTarget() != null;
 	}
 
 	[SecurityCritical]
@@ -1291,21 +1291,21 @@ internal partial class Module1
 		if (!HasStoredObject())
 		{
 			SetStoredObject(new object());
-			blq = 0;
+			usageCount = 0;
 		}
 
-		blq++;
+		usageCount++;
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
 	internal static void DecrementUsage()
 	{
-		blq--;
-		// csd() runs when the count returns to zero.
-		if (blq == 0)
+		usageCount--;
+		// FreeStoredObjectHandle() runs when the count returns to zero.
+		if (usageCount == 0)
 		{
-			csd();
+			FreeStoredObjectHandle();
 		}
 	}
 
@@ -1313,6 +1313,6 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static void EnterMonitor()
 	{
-		Monitor.Enter(csc());
+		Monitor.Enter(GetStoredObjectTarget());
 	}
 }

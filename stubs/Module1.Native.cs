@@ -7,12 +7,12 @@ using System.Runtime.InteropServices;
 
 internal partial class Module1
 {
-	internal unsafe static std._Fac_node* blf;
-	internal static long blp;
-	internal static int blq;
-	internal static bool bja, bjd, bje, bjg, biy;
-	internal static int bjb, bjc, bit;
-	internal static CppRuntime.Progress bjf, biv, bix, bjh;
+	internal unsafe static std._Fac_node* facetRegistryHead;
+	internal static long storedObjectHandle;
+	internal static int usageCount;
+	internal static bool perProcessInitialized, nativeInitializedByModule, bje, nativeInitialized, runtimeInitialized;
+	internal static int userCount, initialized, uninitialized;
+	internal static CppRuntime.Progress registrationProgress, appDomainProgress, initializationProgress, unloadProgress;
 	internal static uint __scrt_native_dllmain_reason;
 	internal static __scrt_native_startup_state __scrt_current_native_startup_state;
 	private unsafe static tm* gmtimeResult;
@@ -27,7 +27,7 @@ internal partial class Module1
 		NativeMemory.Free(ptr);
 	}
 
-	internal static void cul()
+	internal static void ThrowBadAlloc()
 	{
 		throw new OutOfMemoryException();
 	}
@@ -44,7 +44,7 @@ internal partial class Module1
 	}
 
 	/// <summary>Appends one double, doubling the storage when it is full.</summary>
-	internal unsafe static void cnz(std.DoubleVector* vector, double* value)
+	internal unsafe static void EmplaceBack(std.DoubleVector* vector, double* value)
 	{
 		if (vector->last == vector->end)
 		{
@@ -61,17 +61,17 @@ internal partial class Module1
 		*vector->last++ = *value;
 	}
 
-	internal unsafe static void cfr(std.mn* vector)
+	internal unsafe static void DestroyWideCharVector(std.mn* vector)
 	{
 		DestroyVector((std.DoubleVector*)vector);
 	}
 
-	internal unsafe static void cix(std.nb* vector)
+	internal unsafe static void DestroySphericalHarmonicVector(std.nb* vector)
 	{
 		DestroyVector((std.DoubleVector*)vector);
 	}
 
-	internal unsafe static void ciy(std.nc* vector)
+	internal unsafe static void DestroyDoubleVectorVector(std.nc* vector)
 	{
 		for (std.DoubleVector* inner = vector->first; inner != vector->last; inner++)
 		{
@@ -134,12 +134,12 @@ internal partial class Module1
 		text->capacity = 15;
 	}
 
-	internal unsafe static bool ckw(std.cr* _Left, sbyte* _Right)
+	internal unsafe static bool EqualsCString(std.cr* _Left, sbyte* _Right)
 	{
 		return new ReadOnlySpan<byte>(StringData(_Left), (int)_Left->length).SequenceEqual(MemoryMarshal.CreateReadOnlySpanFromNullTerminated((byte*)_Right));
 	}
 
-	internal unsafe static void bre(std.cr* text)
+	internal unsafe static void ReleaseString(std.cr* text)
 	{
 		if (text->capacity > 15)
 		{
@@ -149,7 +149,7 @@ internal partial class Module1
 		MakeEmpty(text);
 	}
 
-	internal unsafe static void brf(std.cr* target, std.cr* source)
+	internal unsafe static void MoveStringContents(std.cr* target, std.cr* source)
 	{
 		*target = *source;
 		MakeEmpty(source);
@@ -167,27 +167,27 @@ internal partial class Module1
 		return index < 0 ? ulong.MaxValue : (ulong)index;
 	}
 
-	internal static double ctg()
+	internal static double NaN()
 	{
 		return double.NaN;
 	}
 
-	internal static void csb(object value)
+	internal static void StoreObjectHandle(object value)
 	{
-		blp = (long)GCHandle.ToIntPtr(GCHandle.Alloc(value));
+		storedObjectHandle = (long)GCHandle.ToIntPtr(GCHandle.Alloc(value));
 	}
 
-	internal static object csc()
+	internal static object GetStoredObjectTarget()
 	{
-		return blp == 0L ? null : GCHandle.FromIntPtr(new IntPtr(blp)).Target;
+		return storedObjectHandle == 0L ? null : GCHandle.FromIntPtr(new IntPtr(storedObjectHandle)).Target;
 	}
 
-	internal static void csd()
+	internal static void FreeStoredObjectHandle()
 	{
-		if (blp != 0L)
+		if (storedObjectHandle != 0L)
 		{
-			GCHandle.FromIntPtr(new IntPtr(blp)).Free();
-			blp = 0L;
+			GCHandle.FromIntPtr(new IntPtr(storedObjectHandle)).Free();
+			storedObjectHandle = 0L;
 		}
 	}
 
@@ -198,37 +198,37 @@ internal partial class Module1
 		return 0;
 	}
 
-	internal unsafe static void crx()
+	internal unsafe static void FreeFacetRegistryAtExit()
 	{
 		FreeFacetRegistry(null);
 	}
 
-	internal unsafe static void crr(std._Fac_node* node)
+	internal unsafe static void DestroyFacetNode(std._Fac_node* node)
 	{
 		FreeMemory(node->facet);
 		node->facet = null;
 	}
 
 	// Start-up and shut-down of the mixed assembly: the .NET runtime does that work here.
-	internal static bool cql()
+	internal static bool HasPerProcess()
 	{
 		return false;
 	}
 
-	internal static bool cqm()
+	internal static bool HasNative()
 	{
 		return false;
 	}
 
-	internal static void cqp()
+	internal static void InitializeDefaultAppDomain()
 	{
 	}
 
-	internal unsafe static void crd(CppRuntime.LanguageSupport* support)
+	internal unsafe static void InitializeLanguageSupport(CppRuntime.LanguageSupport* support)
 	{
 	}
 
-	internal static void crg()
+	internal static void UninitializeModule()
 	{
 	}
 
@@ -294,75 +294,75 @@ internal partial class Module1
 		return new NotSupportedException("The native " + engine + " engine is not part of this library.");
 	}
 
-	internal unsafe static double cze(GeographicLib.GravityModel* model, double X, double Y, double Z, double* deltaX, double* deltaY, double* deltaZ, bool _DisturbanceIn, bool _gradp)
+	internal unsafe static double EvaluateGravityModel(GeographicLib.GravityModel* model, double X, double Y, double Z, double* deltaX, double* deltaY, double* deltaZ, bool _DisturbanceIn, bool _gradp)
 	{
 		throw NotRebuilt("gravity model");
 	}
 
-	internal unsafe static void chh(GeographicLib.GravityModel* model)
+	internal unsafe static void DestroyGravityModel(GeographicLib.GravityModel* model)
 	{
 	}
 
-	internal unsafe static void czj(GeographicLib.LocalCartesian* local, double lat, double lon, double h, double* x, double* y, double* z, double* M)
-	{
-		throw NotRebuilt("local Cartesian");
-	}
-
-	internal unsafe static void czi(GeographicLib.LocalCartesian* local, double x, double y, double z, double* lat, double* lon, double* h, double* M)
+	internal unsafe static void LocalCartesianForward(GeographicLib.LocalCartesian* local, double lat, double lon, double h, double* x, double* y, double* z, double* M)
 	{
 		throw NotRebuilt("local Cartesian");
 	}
 
-	internal unsafe static void czl(GeographicLib.MagneticCircle* circle, double lon, bool _diffp, double* Bx, double* By, double* Bz, double* Bxt, double* Byt, double* Bzt)
+	internal unsafe static void LocalCartesianReverse(GeographicLib.LocalCartesian* local, double x, double y, double z, double* lat, double* lon, double* h, double* M)
+	{
+		throw NotRebuilt("local Cartesian");
+	}
+
+	internal unsafe static void EvaluateMagneticCircle(GeographicLib.MagneticCircle* circle, double lon, bool _diffp, double* Bx, double* By, double* Bz, double* Bxt, double* Byt, double* Bzt)
 	{
 		throw NotRebuilt("magnetic circle");
 	}
 
-	internal unsafe static void czq(GeographicLib.MagneticModel* model, double t, double lat, double lon, double h, bool _diffp, double* Bx, double* By, double* Bz, double* Bxt, double* Byt, double* Bzt)
+	internal unsafe static void EvaluateMagneticModel(GeographicLib.MagneticModel* model, double t, double lat, double lon, double h, bool _diffp, double* Bx, double* By, double* Bz, double* Bxt, double* Byt, double* Bzt)
 	{
 		throw NotRebuilt("magnetic model");
 	}
 
-	internal unsafe static void ciu(GeographicLib.MagneticModel* model)
+	internal unsafe static void DestroyMagneticModel(GeographicLib.MagneticModel* model)
 	{
 	}
 
-	internal unsafe static GeographicLib.TransverseMercator* dal()
-	{
-		throw NotRebuilt("OSGB grid");
-	}
-
-	internal static double dak()
+	internal unsafe static GeographicLib.TransverseMercator* GetGridProjection()
 	{
 		throw NotRebuilt("OSGB grid");
 	}
 
-	internal unsafe static void cpg(GeographicLib.TransverseMercator* projection, double lon0, double lat, double lon, double* x, double* y, double* gamma, double* k)
+	internal static double GetGridNorthingOffset()
 	{
 		throw NotRebuilt("OSGB grid");
 	}
 
-	internal unsafe static void cph(GeographicLib.TransverseMercator* projection, double lon0, double x, double y, double* lat, double* lon, double* gamma, double* k)
+	internal unsafe static void TransverseMercatorForward(GeographicLib.TransverseMercator* projection, double lon0, double lat, double lon, double* x, double* y, double* gamma, double* k)
 	{
 		throw NotRebuilt("OSGB grid");
 	}
 
-	internal unsafe static double cum(GeographicLib.Ellipsoid* ellipsoid)
+	internal unsafe static void TransverseMercatorReverse(GeographicLib.TransverseMercator* projection, double lon0, double x, double y, double* lat, double* lon, double* gamma, double* k)
+	{
+		throw NotRebuilt("OSGB grid");
+	}
+
+	internal unsafe static double GetEllipsoidRadius(GeographicLib.Ellipsoid* ellipsoid)
 	{
 		throw NotRebuilt("ellipsoid");
 	}
 
-	internal unsafe static void dcx(GeographicLib.Rhumb* rhumb, double lat1, double lon1, double azi12, double s12, uint outmask, double* lat2, double* lon2, double* S12)
+	internal unsafe static void RhumbDirectWithMask(GeographicLib.Rhumb* rhumb, double lat1, double lon1, double azi12, double s12, uint outmask, double* lat2, double* lon2, double* S12)
 	{
 		throw NotRebuilt("rhumb");
 	}
 
-	internal unsafe static void dcw(GeographicLib.Rhumb* rhumb, double lat1, double lon1, double lat2, double lon2, uint outmask, double* s12, double* azi12, double* S12)
+	internal unsafe static void RhumbInverseWithMask(GeographicLib.Rhumb* rhumb, double lat1, double lon1, double lat2, double lon2, uint outmask, double* s12, double* azi12, double* S12)
 	{
 		throw NotRebuilt("rhumb");
 	}
 
-	internal unsafe static void dcv(GeographicLib.RhumbLine* line, double s12, uint outmask, double* lat2, double* lon2, double* S12)
+	internal unsafe static void RhumbLinePositionWithMask(GeographicLib.RhumbLine* line, double s12, uint outmask, double* lat2, double* lon2, double* S12)
 	{
 		throw NotRebuilt("rhumb line");
 	}
