@@ -8,13 +8,13 @@ using System.Threading;
 
 internal partial class Module1
 {
-	internal unsafe static std.hu* SetStoredPointer(std.hu* holder, std._Facet_base* _Ptr)
+	internal unsafe static std.FacetPointer* SetStoredPointer(std.FacetPointer* holder, std._Facet_base* _Ptr)
 	{
 		*(std._Facet_base**)holder = _Ptr;
 		return holder;
 	}
 
-	internal unsafe static std._Facet_base* ReleaseStoredPointer(std.hu* holder)
+	internal unsafe static std._Facet_base* ReleaseStoredPointer(std.FacetPointer* holder)
 	{
 		// Ownership moves to the caller. The holder is left null so the pointer is not released
 		// twice.
@@ -23,7 +23,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static std.ic* InitFromPointerReference(std.ic* holder, std._Zero_then_variadic_args_t tag, std._Facet_base** source)
+	internal unsafe static std.FacetPointerPair* InitFromPointerReference(std.FacetPointerPair* holder, std._Zero_then_variadic_args_t tag, std._Facet_base** source)
 	{
 		*(long*)holder = *(long*)source;
 		return holder;
@@ -42,14 +42,14 @@ internal partial class Module1
 		return _Val;
 	}
 
-	internal unsafe static std.ii* AsIiPointer(std.ic* holder)
+	internal unsafe static std.FacetDeleter* AsFacetDeleter(std.FacetPointerPair* holder)
 	{
-		return (std.ii*)holder;
+		return (std.FacetDeleter*)holder;
 	}
 
-	internal unsafe static std.mp* AsMpPointer(std.mm* holder)
+	internal unsafe static std.WideCharVectorAllocator* AsWideCharVectorAllocator(std.WideCharVectorVector* holder)
 	{
-		return (std.mp*)holder;
+		return (std.WideCharVectorAllocator*)holder;
 	}
 
 	internal unsafe static std._Facet_base** PassThroughFacetPointer(std._Facet_base** _Arg)
@@ -57,51 +57,51 @@ internal partial class Module1
 		return _Arg;
 	}
 
-	internal unsafe static std.mn* PassThroughMn(std.mn* _Ptr)
+	internal unsafe static std.WideCharVector* PassThroughWideCharVector(std.WideCharVector* _Ptr)
 	{
 		return _Ptr;
 	}
 
-	internal unsafe static void DestroyNode(std.mp* allocator, std.mn* _Ptr)
+	internal unsafe static void DestroyWideCharVectorElement(std.WideCharVectorAllocator* allocator, std.WideCharVector* _Ptr)
 	{
 		DestroyWideCharVector(_Ptr);
 	}
 
-	internal unsafe static std.mp* AsMpFromMr(std.mr* holder)
+	internal unsafe static std.WideCharVectorAllocator* AsWideCharVectorAllocator(std.WideCharVectorVectorPair* holder)
 	{
-		return (std.mp*)holder;
+		return (std.WideCharVectorAllocator*)holder;
 	}
 
-	internal unsafe static void* DestroyNodeWithDelete(std.mn* node, uint flags)
+	internal unsafe static void* DestroyWideCharVectorWithDelete(std.WideCharVector* vector, uint flags)
 	{
-		DestroyWideCharVector(node);
+		DestroyWideCharVector(vector);
 		// The low bit of flags decides whether the storage is released. The destructor call runs
 		// regardless.
 		if ((flags & 1) != 0)
 		{
-			delete(node, 24uL);
+			delete(vector, 24uL);
 		}
 
-		return node;
+		return vector;
 	}
 
-	internal unsafe static void DestroyNodeValue(std.mn* node)
+	internal unsafe static void DestroyWideCharVectorInPlace(std.WideCharVector* vector)
 	{
-		DestroyWideCharVector(node);
+		DestroyWideCharVector(vector);
 	}
 
-	internal unsafe static void DestroyWideRange(ushort* _First, ushort* _Last, std.ms* _Al)
+	internal unsafe static void DestroyWideRange(ushort* _First, ushort* _Last, std.WideCharAllocator* _Al)
 	{
 	}
 
-	internal unsafe static std.ms* AsAllocatorFromMn(std.mn* node)
+	internal unsafe static std.WideCharAllocator* AsWideCharAllocator(std.WideCharVector* vector)
 	{
-		return (std.ms*)node;
+		return (std.WideCharAllocator*)vector;
 	}
 
-	internal unsafe static std.ms* AsAllocatorFromMt(std.mt* holder)
+	internal unsafe static std.WideCharAllocator* AsWideCharAllocator(std.WideCharVectorPair* holder)
 	{
-		return (std.ms*)holder;
+		return (std.WideCharAllocator*)holder;
 	}
 
 	/// <summary>
@@ -152,9 +152,9 @@ internal partial class Module1
 		return EvaluateGravityModel(model, X, Y, Z, deltaX, deltaY, deltaZ, _DisturbanceIn: true, _gradp: true);
 	}
 
-	internal unsafe static std.cr* AsBaseGravityModel(GeographicLib.GravityModel* model)
+	internal unsafe static std.String* AsBaseGravityModel(GeographicLib.GravityModel* model)
 	{
-		return (std.cr*)model;
+		return (std.String*)model;
 	}
 
 	internal unsafe static void* DestroyGravityModelWithDelete(GeographicLib.GravityModel* model, uint flags)
@@ -228,9 +228,9 @@ internal partial class Module1
 		EvaluateMagneticModel(model, t, lat, lon, h, _diffp: true, Bx, By, Bz, Bxt, Byt, Bzt);
 	}
 
-	internal unsafe static std.cr* AsBaseMagneticModel(GeographicLib.MagneticModel* model)
+	internal unsafe static std.String* AsBaseMagneticModel(GeographicLib.MagneticModel* model)
 	{
-		return (std.cr*)model;
+		return (std.String*)model;
 	}
 
 	internal unsafe static void* DestroyMagneticModelWithDelete(GeographicLib.MagneticModel* model, uint flags)
@@ -244,59 +244,59 @@ internal partial class Module1
 		return model;
 	}
 
-	internal unsafe static void DestroyElements(std.nb* elements)
+	internal unsafe static void DestroyElements(std.SphericalHarmonicVector* elements)
 	{
 		DestroySphericalHarmonicVector(elements);
 	}
 
-	internal unsafe static void DestroyElementsBlock(std.nc* elements)
+	internal unsafe static void DestroyElementsBlock(std.DoubleVectorVector* elements)
 	{
 		DestroyDoubleVectorVector(elements);
 	}
 
-	internal unsafe static void DestroySphericalHarmonicRange(GeographicLib.SphericalHarmonic* _First, GeographicLib.SphericalHarmonic* _Last, std.nd* _Al)
+	internal unsafe static void DestroySphericalHarmonicRange(GeographicLib.SphericalHarmonic* _First, GeographicLib.SphericalHarmonic* _Last, std.SphericalHarmonicAllocator* _Al)
 	{
 	}
 
-	internal unsafe static std.nd* AsNdPointer(std.nb* holder)
+	internal unsafe static std.SphericalHarmonicAllocator* AsSphericalHarmonicAllocator(std.SphericalHarmonicVector* holder)
 	{
-		return (std.nd*)holder;
+		return (std.SphericalHarmonicAllocator*)holder;
 	}
 
-	internal unsafe static std.ne* AsNePointer(std.nc* holder)
+	internal unsafe static std.DoubleVectorAllocator* AsDoubleVectorAllocator(std.DoubleVectorVector* holder)
 	{
-		return (std.ne*)holder;
+		return (std.DoubleVectorAllocator*)holder;
 	}
 
-	internal unsafe static std.DoubleVector* PassThroughGu(std.DoubleVector* _Ptr)
+	internal unsafe static std.DoubleVector* PassThroughDoubleVector(std.DoubleVector* _Ptr)
 	{
 		return _Ptr;
 	}
 
-	internal unsafe static void DestroyGuNode(std.ne* allocator, std.DoubleVector* _Ptr)
+	internal unsafe static void DestroyDoubleVectorElement(std.DoubleVectorAllocator* allocator, std.DoubleVector* _Ptr)
 	{
 		DestroyVector(_Ptr);
 	}
 
-	internal unsafe static std.nd* AsNdFromNg(std.ng* holder)
+	internal unsafe static std.SphericalHarmonicAllocator* AsSphericalHarmonicAllocator(std.SphericalHarmonicVectorPair* holder)
 	{
-		return (std.nd*)holder;
+		return (std.SphericalHarmonicAllocator*)holder;
 	}
 
-	internal unsafe static std.ne* AsNeFromNh(std.nh* holder)
+	internal unsafe static std.DoubleVectorAllocator* AsDoubleVectorAllocator(std.DoubleVectorVectorPair* holder)
 	{
-		return (std.ne*)holder;
+		return (std.DoubleVectorAllocator*)holder;
 	}
 
-	internal unsafe static void* DestroyGuNodeWithDelete(std.DoubleVector* node, uint flags)
+	internal unsafe static void* DestroyDoubleVectorWithDelete(std.DoubleVector* vector, uint flags)
 	{
-		DestroyVector(node);
+		DestroyVector(vector);
 		if ((flags & 1) != 0)
 		{
-			delete(node, 24uL);
+			delete(vector, 24uL);
 		}
 
-		return node;
+		return vector;
 	}
 
 	internal unsafe static void* PlacementNew(ulong size, void* _Where, az.__clr_placement_new_t tag)
@@ -409,35 +409,35 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool EqualsString(std.cr* _Left, sbyte* _Right)
+	internal unsafe static bool EqualsString(std.String* _Left, sbyte* _Right)
 	{
 		return EqualsCString(_Left, _Right);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IteratorNotEquals(std.ke* iterator, std.ke* _Right)
+	internal unsafe static bool IteratorNotEquals(std.StringConstIterator* iterator, std.StringConstIterator* _Right)
 	{
 		return *(long*)iterator != *(long*)_Right;
 	}
 
-	internal unsafe static std.lc* IncrementIterator(std.lc* iterator)
+	internal unsafe static std.StringIterator* IncrementIterator(std.StringIterator* iterator)
 	{
 		*(long*)iterator = *(long*)iterator + 1;
 		return iterator;
 	}
 
-	internal unsafe static sbyte* GetIteratorPointer(std.lc* iterator)
+	internal unsafe static sbyte* GetIteratorPointer(std.StringIterator* iterator)
 	{
 		return *(sbyte**)iterator;
 	}
 
-	internal unsafe static std.lc* InitIterator(std.lc* iterator, sbyte* pointer, std._Container_base0* container)
+	internal unsafe static std.StringIterator* InitIterator(std.StringIterator* iterator, sbyte* pointer, std._Container_base0* container)
 	{
 		*(sbyte**)iterator = pointer;
 		return iterator;
 	}
 
-	internal unsafe static std.cr* PassThroughString(std.cr* _Arg)
+	internal unsafe static std.String* PassThroughString(std.String* _Arg)
 	{
 		return _Arg;
 	}
@@ -448,29 +448,29 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IteratorEquals(std.ke* iterator, std.ke* _Right)
+	internal unsafe static bool IteratorEquals(std.StringConstIterator* iterator, std.StringConstIterator* _Right)
 	{
 		return *(long*)iterator == *(long*)_Right;
 	}
 
-	internal unsafe static std.ke* IteratorIncrement(std.ke* iterator)
+	internal unsafe static std.StringConstIterator* IteratorIncrement(std.StringConstIterator* iterator)
 	{
 		*(long*)iterator = *(long*)iterator + 1;
 		return iterator;
 	}
 
-	internal unsafe static sbyte* IteratorPointer(std.ke* iterator)
+	internal unsafe static sbyte* IteratorPointer(std.StringConstIterator* iterator)
 	{
 		return *(sbyte**)iterator;
 	}
 
-	internal unsafe static std.ke* InitCharIterator(std.ke* iterator, sbyte* _Parg, std._Container_base0* _Pstring)
+	internal unsafe static std.StringConstIterator* InitCharIterator(std.StringConstIterator* iterator, sbyte* _Parg, std._Container_base0* _Pstring)
 	{
 		*(sbyte**)iterator = _Parg;
 		return iterator;
 	}
 
-	internal unsafe static std.cr* AssignString(std.cr* target, std.cr* _Right)
+	internal unsafe static std.String* AssignString(std.String* target, std.String* _Right)
 	{
 		// Self-assignment must return early: ReleaseString(target) would otherwise act on the same object
 		// that MoveStringContents then reads from.
@@ -489,31 +489,31 @@ internal partial class Module1
 		return __std_find_first_not_of_trivial_pos_1(_Haystack, _Haystack_length, _Needle, _Needle_length);
 	}
 
-	internal unsafe static std.cr* PassThroughStringValue(std.cr* _Val)
+	internal unsafe static std.String* PassThroughStringValue(std.String* _Val)
 	{
 		return _Val;
 	}
 
-	internal unsafe static void NoOpSwap(std.dz* _Left, std.dz* _Right)
+	internal unsafe static void NoOpSwap(std.CharAllocator* _Left, std.CharAllocator* _Right)
 	{
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool AlwaysTrue(std.dz* _Lhs, std.dz* _Rhs)
+	internal unsafe static bool AlwaysTrue(std.CharAllocator* _Lhs, std.CharAllocator* _Rhs)
 	{
 		return true;
 	}
 
-	internal unsafe static void NoOpIteratorAssign(std.ke* iterator, std.ke* _Right)
+	internal unsafe static void NoOpIteratorAssign(std.StringConstIterator* iterator, std.StringConstIterator* _Right)
 	{
 	}
 
-	internal unsafe static std.dz* SelectFirstArgument(std.cr* owner, std.dz* allocator)
+	internal unsafe static std.CharAllocator* SelectFirstArgument(std.String* owner, std.CharAllocator* allocator)
 	{
 		return allocator;
 	}
 
-	internal unsafe static std.dz* PassThroughDz(std.dz* _Arg)
+	internal unsafe static std.CharAllocator* PassThroughCharAllocator(std.CharAllocator* _Arg)
 	{
 		return _Arg;
 	}
@@ -615,7 +615,7 @@ internal partial class Module1
 		return *(int*)coefficients;
 	}
 
-	internal unsafe static double* GetStoredPointer(std.gt* holder)
+	internal unsafe static double* GetStoredPointer(std.DoubleVectorIterator* holder)
 	{
 		return *(double**)holder;
 	}
@@ -637,21 +637,21 @@ internal partial class Module1
 		return (GeographicLib.SphericalEngine.coeff*)harmonic;
 	}
 
-	internal unsafe static std.gt* ClearPointer(std.gt* holder)
+	internal unsafe static std.DoubleVectorIterator* ClearPointer(std.DoubleVectorIterator* holder)
 	{
 		*(long*)holder = 0L;
 		return holder;
 	}
 
-	internal unsafe static std.gt* CopyPointer(std.DoubleVector* source, std.gt* target)
+	internal unsafe static std.DoubleVectorIterator* CopyPointer(std.DoubleVector* source, std.DoubleVectorIterator* target)
 	{
 		*(long*)target = *(long*)source;
 		return target;
 	}
 
-	internal unsafe static void SetNodeValue(std.DoubleVector* node, double* _Val)
+	internal unsafe static void PushBack(std.DoubleVector* vector, double* _Val)
 	{
-		EmplaceBack(node, _Val);
+		EmplaceBack(vector, _Val);
 	}
 
 	internal unsafe static std.DoubleVector* CreateVector(double[] values)
@@ -662,7 +662,7 @@ internal partial class Module1
 		{
 			for (int i = 0; i < values.Length; i++)
 			{
-				SetNodeValue(vector, value + i);
+				PushBack(vector, value + i);
 			}
 		}
 
@@ -694,7 +694,7 @@ internal partial class Module1
 	{
 		for (int i = 0; i < count; i++)
 		{
-			DestroyGuNodeWithDelete(table[i], 1u);
+			DestroyDoubleVectorWithDelete(table[i], 1u);
 		}
 
 		delete(table, (ulong)(count * sizeof(std.DoubleVector*)));
@@ -705,7 +705,7 @@ internal partial class Module1
 		return _Val;
 	}
 
-	internal unsafe static std.gv* PassThroughGv(std.gv* _Arg)
+	internal unsafe static std.DoubleAllocator* PassThroughDoubleAllocator(std.DoubleAllocator* _Arg)
 	{
 		return _Arg;
 	}
@@ -727,7 +727,7 @@ internal partial class Module1
 		*_Obj = *value;
 	}
 
-	internal unsafe static void AssignDoubleAtPointer(std.gv* allocator, double* _Ptr, double* value)
+	internal unsafe static void AssignDoubleAtPointer(std.DoubleAllocator* allocator, double* _Ptr, double* value)
 	{
 		*_Ptr = *value;
 	}
@@ -737,7 +737,7 @@ internal partial class Module1
 		return *_It;
 	}
 
-	internal unsafe static void NoOpDoubleRange(std.DoubleVector* node, double* first, double* last)
+	internal unsafe static void NoOpDoubleRange(std.DoubleVector* vector, double* first, double* last)
 	{
 	}
 
@@ -756,7 +756,7 @@ internal partial class Module1
 		return _Arg;
 	}
 
-	internal unsafe static void AssignDoubleThroughGv(std.gv* allocator, double* _Ptr, double* value)
+	internal unsafe static void AssignDoubleThroughAllocator(std.DoubleAllocator* allocator, double* _Ptr, double* value)
 	{
 		*_Ptr = *value;
 	}

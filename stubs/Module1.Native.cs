@@ -61,17 +61,17 @@ internal partial class Module1
 		*vector->last++ = *value;
 	}
 
-	internal unsafe static void DestroyWideCharVector(std.mn* vector)
+	internal unsafe static void DestroyWideCharVector(std.WideCharVector* vector)
 	{
 		DestroyVector((std.DoubleVector*)vector);
 	}
 
-	internal unsafe static void DestroySphericalHarmonicVector(std.nb* vector)
+	internal unsafe static void DestroySphericalHarmonicVector(std.SphericalHarmonicVector* vector)
 	{
 		DestroyVector((std.DoubleVector*)vector);
 	}
 
-	internal unsafe static void DestroyDoubleVectorVector(std.nc* vector)
+	internal unsafe static void DestroyDoubleVectorVector(std.DoubleVectorVector* vector)
 	{
 		for (std.DoubleVector* inner = vector->first; inner != vector->last; inner++)
 		{
@@ -122,24 +122,24 @@ internal partial class Module1
 		return gmtimeResult;
 	}
 
-	private unsafe static byte* StringData(std.cr* text)
+	private unsafe static byte* StringData(std.String* text)
 	{
 		return text->capacity > 15 ? *(byte**)text->buffer : (byte*)text->buffer;
 	}
 
-	private unsafe static void MakeEmpty(std.cr* text)
+	private unsafe static void MakeEmpty(std.String* text)
 	{
 		text->buffer[0] = 0;
 		text->length = 0;
 		text->capacity = 15;
 	}
 
-	internal unsafe static bool EqualsCString(std.cr* _Left, sbyte* _Right)
+	internal unsafe static bool EqualsCString(std.String* _Left, sbyte* _Right)
 	{
 		return new ReadOnlySpan<byte>(StringData(_Left), (int)_Left->length).SequenceEqual(MemoryMarshal.CreateReadOnlySpanFromNullTerminated((byte*)_Right));
 	}
 
-	internal unsafe static void ReleaseString(std.cr* text)
+	internal unsafe static void ReleaseString(std.String* text)
 	{
 		if (text->capacity > 15)
 		{
@@ -149,7 +149,7 @@ internal partial class Module1
 		MakeEmpty(text);
 	}
 
-	internal unsafe static void MoveStringContents(std.cr* target, std.cr* source)
+	internal unsafe static void MoveStringContents(std.String* target, std.String* source)
 	{
 		*target = *source;
 		MakeEmpty(source);

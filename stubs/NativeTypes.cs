@@ -15,14 +15,14 @@ namespace std
 
 	/// <summary>The DoubleVector shape over 16-bit chars.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
-	internal struct mn { }
+	internal struct WideCharVector { }
 
 	/// <summary>The DoubleVector shape over native SphericalHarmonic objects.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
-	internal struct nb { }
+	internal struct SphericalHarmonicVector { }
 
 	/// <summary>The same vector shape over vectors of doubles.</summary>
-	internal unsafe struct nc
+	internal unsafe struct DoubleVectorVector
 	{
 		public DoubleVector* first;
 		public DoubleVector* last;
@@ -33,7 +33,7 @@ namespace std
 	/// The 32-byte string: a 16-byte inline buffer, whose first 8 bytes hold a heap pointer once capacity passes 15;
 	/// then length; then capacity.
 	/// </summary>
-	internal unsafe struct cr
+	internal unsafe struct String
 	{
 		public fixed sbyte buffer[16];
 		public ulong length;
@@ -51,25 +51,25 @@ namespace std
 	internal struct _Facet_base { }
 	internal struct _Fac_tidy_reg_t { }
 	internal struct _Zero_then_variadic_args_t { }
-	internal struct dz { }
-	internal struct gt { }
-	internal struct gv { }
+	internal struct CharAllocator { }
+	internal struct DoubleVectorIterator { }
+	internal struct DoubleAllocator { }
 	internal struct hf { }
-	internal struct hu { }
+	internal struct FacetPointer { }
 	internal struct hv { }
-	internal struct ic { }
-	internal struct ii { }
-	internal struct ke { }
-	internal struct lc { }
-	internal struct mm { }
-	internal struct mp { }
-	internal struct mr { }
-	internal struct ms { }
-	internal struct mt { }
-	internal struct nd { }
-	internal struct ne { }
-	internal struct ng { }
-	internal struct nh { }
+	internal struct FacetPointerPair { }
+	internal struct FacetDeleter { }
+	internal struct StringConstIterator { }
+	internal struct StringIterator { }
+	internal struct WideCharVectorVector { }
+	internal struct WideCharVectorAllocator { }
+	internal struct WideCharVectorVectorPair { }
+	internal struct WideCharAllocator { }
+	internal struct WideCharVectorPair { }
+	internal struct SphericalHarmonicAllocator { }
+	internal struct DoubleVectorAllocator { }
+	internal struct SphericalHarmonicVectorPair { }
+	internal struct DoubleVectorVectorPair { }
 }
 
 namespace GeographicLib
