@@ -1006,7 +1006,7 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal unsafe static void ReportAppDomainInitFailure(CppRuntime.LanguageSupport* support)
 	{
-		SetErrorMessage((oa*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		SetErrorMessage((gcroot*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		InitializeDefaultAppDomain();
 	}
 
@@ -1014,7 +1014,7 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void ReportUnloadRegistrationFailure(CppRuntime.LanguageSupport* support)
 	{
-		SetErrorMessage((oa*)support, "The C++ module failed to load during registration for the unload events.\n");
+		SetErrorMessage((gcroot*)support, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterUninitializer(UnloadEventHandler);
 	}
 
@@ -1091,14 +1091,14 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static CppRuntime.LanguageSupport* AllocateHandle(CppRuntime.LanguageSupport* support)
 	{
-		AllocateGcHandle((oa*)support);
+		AllocateGcHandle((gcroot*)support);
 		return support;
 	}
 
 	[SecurityCritical]
 	internal unsafe static void FreeHandle(CppRuntime.LanguageSupport* support)
 	{
-		FreeGcHandle((oa*)support);
+		FreeGcHandle((gcroot*)support);
 	}
 
 	[DebuggerStepThrough]
@@ -1110,7 +1110,7 @@ internal partial class Module1
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			SetErrorMessage((oa*)support, "The C++ module failed to load.\n");
+			SetErrorMessage((gcroot*)support, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
@@ -1134,7 +1134,7 @@ internal partial class Module1
 			{
 				HandleUnloadException(support, ex);
 			}
-			ThrowModuleLoadError(GetErrorMessage((oa*)support), ex);
+			ThrowModuleLoadError(GetErrorMessage((gcroot*)support), ex);
 		}
 		catch
 		{
@@ -1142,12 +1142,12 @@ internal partial class Module1
 			{
 				HandleUnloadException(support, null);
 			}
-			ThrowModuleLoadError(GetErrorMessage((oa*)support), null);
+			ThrowModuleLoadError(GetErrorMessage((gcroot*)support), null);
 		}
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static string GetErrorMessage(oa* handleHolder)
+	internal unsafe static string GetErrorMessage(gcroot* handleHolder)
 	{
 		// The holder's first 8 bytes store a GCHandle. AllocateGcHandle creates it with a null
 		// target, and SetErrorMessage replaces the target.
@@ -1158,7 +1158,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static oa* SetErrorMessage(oa* handleHolder, string t)
+	internal unsafe static gcroot* SetErrorMessage(gcroot* handleHolder, string t)
 	{
 		nint value = new IntPtr(*(long*)handleHolder);
 		GCHandle gCHandle = (GCHandle)value;
@@ -1168,7 +1168,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void FreeGcHandle(oa* handleHolder)
+	internal unsafe static void FreeGcHandle(gcroot* handleHolder)
 	{
 		nint value = new IntPtr(*(long*)handleHolder);
 		GCHandle gCHandle = (GCHandle)value;
@@ -1178,7 +1178,7 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static oa* AllocateGcHandle(oa* handleHolder)
+	internal unsafe static gcroot* AllocateGcHandle(gcroot* handleHolder)
 	{
 		// The target stays null until SetErrorMessage assigns a string.
 		IntPtr value = (nint)GCHandle.Alloc(null);

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 
 namespace CppRuntime
 {
-	/// <summary>Holds the 8-byte GCHandle slot that Module1 treats as oa.</summary>
+	/// <summary>Holds the 8-byte GCHandle slot that Module1 treats as gcroot.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
 	internal struct LanguageSupport { }
 

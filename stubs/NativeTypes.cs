@@ -136,9 +136,9 @@ internal struct tm
 	public int tm_isdst;
 }
 
-/// <summary>One 8-byte slot holding a GCHandle.</summary>
+/// <summary>The C++/CLI handle to a managed string from native memory: one 8-byte slot holding a GCHandle.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct oa { }
+internal struct gcroot { }
 
 internal enum __scrt_native_startup_state
 {
