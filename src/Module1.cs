@@ -508,7 +508,7 @@ internal partial class Module1
 	{
 	}
 
-	internal unsafe static std.CharAllocator* SelectFirstArgument(std.String* owner, std.CharAllocator* allocator)
+	internal unsafe static std.CharAllocator* SelectAllocator(std.String* owner, std.CharAllocator* allocator)
 	{
 		return allocator;
 	}
@@ -555,7 +555,7 @@ internal partial class Module1
 		return Math.Pow(10.0, -0.51598397) * 20923713.0;
 	}
 
-	internal static double GetEccentricityConstant()
+	internal static double GetFlatteningConstant()
 	{
 		return 0.0033408506415663415;
 	}
@@ -565,17 +565,17 @@ internal partial class Module1
 		return Math.Pow(10.0, -0.0001732);
 	}
 
-	internal static double GetLatitudeLimit()
+	internal static double GetOriginLatitude()
 	{
 		return 49.0;
 	}
 
-	internal static double GetPolarLatitudeFlag()
+	internal static double GetOriginLongitude()
 	{
 		return -2.0;
 	}
 
-	internal static double GetSouthFalseNorthing()
+	internal static double GetFalseNorthing()
 	{
 		return -100000.0;
 	}
@@ -610,7 +610,7 @@ internal partial class Module1
 		return _Where;
 	}
 
-	internal unsafe static int GetCoeffValue(GeographicLib.SphericalEngine.coeff* coefficients)
+	internal unsafe static int GetCoeffDegree(GeographicLib.SphericalEngine.coeff* coefficients)
 	{
 		return *(int*)coefficients;
 	}
@@ -766,7 +766,7 @@ internal partial class Module1
 		return _Where;
 	}
 
-	internal unsafe static GeographicLib.SphericalEngine.coeff* AsSphericalCoeffFirst(GeographicLib.SphericalHarmonic1* harmonic)
+	internal unsafe static GeographicLib.SphericalEngine.coeff* AsSphericalCoeff(GeographicLib.SphericalHarmonic1* harmonic)
 	{
 		return (GeographicLib.SphericalEngine.coeff*)harmonic;
 	}
@@ -776,7 +776,7 @@ internal partial class Module1
 		return _Where;
 	}
 
-	internal unsafe static GeographicLib.SphericalEngine.coeff* AsSphericalCoeffSecond(GeographicLib.SphericalHarmonic2* harmonic)
+	internal unsafe static GeographicLib.SphericalEngine.coeff* AsSphericalCoeff(GeographicLib.SphericalHarmonic2* harmonic)
 	{
 		return (GeographicLib.SphericalEngine.coeff*)harmonic;
 	}

@@ -252,7 +252,7 @@ internal partial class Module1
 	internal unsafe static double EvaluateHarmonicSum(GeographicLib.SphericalHarmonic* harmonic, double x, double y, double z)
 	{
 		GeographicLib.SphericalEngine.coeff* coefficients = AsSphericalCoeff(harmonic);
-		int N = GetCoeffValue(coefficients);
+		int N = GetCoeffDegree(coefficients);
 		double r = Math.Sqrt(x * x + y * y + z * z);
 		double t = z / r;
 		double u = Math.Sqrt(1 - t * t);
