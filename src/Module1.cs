@@ -119,7 +119,7 @@ internal partial class Module1
 
 	internal unsafe static uint GetCapabilities(GeographicLib.GravityCircle* circle)
 	{
-		return (uint)(*(int*)circle);
+		return *(uint*)circle;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -356,7 +356,7 @@ internal partial class Module1
 	/// </summary>
 	internal static int ToJulianDayNumber(int y, int m, int d)
 	{
-		bool gregorian = (y * 100 + m) * 100 + d >= 17520914;
+		bool gregorian = IsOnOrAfterGregorianReform(y, m, d);
 		// The year is shifted to start in March, so a leap day falls at its end. March gives
 		// shiftedMonth 12, which is month 0 in the same year; January gives 10, which is month 10
 		// of the previous year.
@@ -383,7 +383,7 @@ internal partial class Module1
 		int century = 0;
 		// 639799 is the serial that ToJulianDayNumber returns for 1752-09-14, so both functions
 		// switch calendars at the same day.
-		bool gregorian = s >= 639799;
+		bool gregorian = IsOnOrAfterGregorianSerial(s);
 		s += 305;
 		if (gregorian)
 		{
@@ -535,19 +535,18 @@ internal partial class Module1
 
 	internal unsafe static void ForwardProjection(double lat, double lon, double* x, double* y, double* gamma, double* k)
 	{
-		// Forward adds 400000 to x and GetGridNorthingOffset() to y, and ReverseProjection removes the same two
-		// offsets before its call. Both must change together or round trips drift.
-		TransverseMercatorForward(GetGridProjection(), -2.0, lat, lon, x, y, gamma, k);
-		*x = *x + 400000.0;
-		double northing = *y;
-		*y = GetGridNorthingOffset() + northing;
+		// Forward adds GetFalseEasting() to x and GetGridNorthingOffset() to y, and ReverseProjection removes the same
+		// two offsets before its call. Both must change together or round trips drift.
+		TransverseMercatorForward(GetGridProjection(), GetOriginLongitude(), lat, lon, x, y, gamma, k);
+		*x = *x + GetFalseEasting();
+		*y = GetGridNorthingOffset() + *y;
 	}
 
 	internal unsafe static void ReverseProjection(double x, double y, double* lat, double* lon, double* gamma, double* k)
 	{
 		// Offsets are removed in the reverse order of ForwardProjection.
 		y = y - GetGridNorthingOffset();
-		TransverseMercatorReverse(GetGridProjection(), -2.0, x - 400000.0, y, lat, lon, gamma, k);
+		TransverseMercatorReverse(GetGridProjection(), GetOriginLongitude(), x - GetFalseEasting(), y, lat, lon, gamma, k);
 	}
 
 	internal static double GetEquatorialRadiusConstant()
@@ -943,8 +942,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool __scrt_is_safe_for_managed_code()
 	{
-		uint reason = __scrt_native_dllmain_reason;
-		return reason > 1u;
+		return __scrt_native_dllmain_reason > 1u;
 	}
 
 	[SecuritySafeCritical]
@@ -1151,18 +1149,15 @@ internal partial class Module1
 	{
 		// The holder's first 8 bytes store a GCHandle. AllocateGcHandle creates it with a null
 		// target, and SetErrorMessage replaces the target.
-		nint value = new IntPtr(*(long*)handleHolder);
-		GCHandle gCHandle = (GCHandle)value;
-		return (string)gCHandle.Target;
+		return (string)GCHandle.FromIntPtr(new IntPtr(*(long*)handleHolder)).Target;
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal unsafe static gcroot* SetErrorMessage(gcroot* handleHolder, string t)
 	{
-		nint value = new IntPtr(*(long*)handleHolder);
-		GCHandle gCHandle = (GCHandle)value;
-		gCHandle.Target = t;
+		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(long*)handleHolder));
+		handle.Target = t;
 		return handleHolder;
 	}
 
@@ -1170,9 +1165,7 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void FreeGcHandle(gcroot* handleHolder)
 	{
-		nint value = new IntPtr(*(long*)handleHolder);
-		GCHandle gCHandle = (GCHandle)value;
-		gCHandle.Free();
+		GCHandle.FromIntPtr(new IntPtr(*(long*)handleHolder)).Free();
 		*(long*)handleHolder = 0L;
 	}
 
@@ -1181,26 +1174,20 @@ internal partial class Module1
 	internal unsafe static gcroot* AllocateGcHandle(gcroot* handleHolder)
 	{
 		// The target stays null until SetErrorMessage assigns a string.
-		IntPtr value = (nint)GCHandle.Alloc(null);
-		*(void**)handleHolder = value.ToPointer();
+		*(void**)handleHolder = GCHandle.ToIntPtr(GCHandle.Alloc(null)).ToPointer();
 		return handleHolder;
 	}
 
 	internal unsafe static void* AllocateMemory(ulong _Size)
 	{
-		long num;
-		// _Size is unsigned, so this only catches 0. A zero request becomes 1 byte so malloc is
-		// never asked for zero. A null result goes to ThrowBadAlloc() before returning.
-		if (_Size <= 0)
+		// A zero request becomes 1 byte so malloc is never asked for zero. A null result goes to
+		// ThrowBadAlloc() before returning.
+		if (_Size == 0)
 		{
-			num = 1L;
-		}
-		else
-		{
-			num = (long)_Size;
+			_Size = 1;
 		}
 
-		void* ptr = malloc((ulong)num);
+		void* ptr = malloc(_Size);
 		if (ptr == null)
 		{
 			ThrowBadAlloc();
@@ -1259,8 +1246,7 @@ internal partial class Module1
 		// A zero storedObjectHandle means nothing is stored, so null is returned instead of a boxed handle.
 		if (storedObjectHandle != 0L)
 		{
-			nint value = new IntPtr(storedObjectHandle);
-			return GCHandle.FromIntPtr(value);
+			return GCHandle.FromIntPtr(new IntPtr(storedObjectHandle));
 		}
 
 		return null;

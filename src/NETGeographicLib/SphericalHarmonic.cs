@@ -31,36 +31,30 @@ namespace NETGeographicLib
     private unsafe void
     FreeNative()
     {
-      GeographicLib.SphericalHarmonic* pSphericalHarmonic = m_pSphericalHarmonic;
-
       // Each pointer is nulled after release, so repeated calls never delete the same memory
       // twice.
-      if (pSphericalHarmonic != null)
+      if (m_pSphericalHarmonic != null)
       {
-        Module1.@delete(pSphericalHarmonic, 48);
+        Module1.delete(m_pSphericalHarmonic, 48);
 
-        m_pSphericalHarmonic = (GeographicLib.SphericalHarmonic*)(0);
+        m_pSphericalHarmonic = null;
       }
-      std.DoubleVector* pC = m_C;
-
-      if (pC != null)
+      if (m_C != null)
       {
         // The vector's contents are destroyed before its 24-byte holder is deleted.
-        Module1.DestroyVector(pC);
+        Module1.DestroyVector(m_C);
 
-        Module1.@delete(pC, 24);
+        Module1.delete(m_C, 24);
 
-        m_C = (std.DoubleVector*)(0);
+        m_C = null;
       }
-      std.DoubleVector* pS = m_S;
-
-      if (pS != null)
+      if (m_S != null)
       {
-        Module1.DestroyVector(pS);
+        Module1.DestroyVector(m_S);
 
-        Module1.@delete(pS, 24);
+        Module1.delete(m_S, 24);
 
-        m_S = (std.DoubleVector*)(0);
+        m_S = null;
       }
     }
 
@@ -83,8 +77,7 @@ namespace NETGeographicLib
     public unsafe SphericalCoefficients
     Coefficients()
     {
-      var pC = (GeographicLib.SphericalEngine.coeff*)m_pSphericalHarmonic;
-      var res = new SphericalCoefficients(pC);
+      var res = new SphericalCoefficients(Module1.AsSphericalCoeff(m_pSphericalHarmonic));
       GC.KeepAlive(this);
       return res;
     }

@@ -37,17 +37,17 @@ namespace NETGeographicLib
       // The native object holds 2 coefficient sets of 32 bytes, then a and norm.
       if (m_pSphericalHarmonic1 != null)
       {
-        Module1.@delete(m_pSphericalHarmonic1, 80);
+        Module1.delete(m_pSphericalHarmonic1, 80);
 
-        m_pSphericalHarmonic1 = (GeographicLib.SphericalHarmonic1*)(0);
+        m_pSphericalHarmonic1 = null;
       }
       if (m_C != null)
       {
         Module1.DestroyVectorTable(m_C, m_numCoeffVectors);
         Module1.DestroyVectorTable(m_S, m_numCoeffVectors);
 
-        m_C = (std.DoubleVector**)(0);
-        m_S = (std.DoubleVector**)(0);
+        m_C = null;
+        m_S = null;
       }
     }
 
@@ -60,8 +60,7 @@ namespace NETGeographicLib
     public unsafe SphericalCoefficients
     Coefficients()
     {
-      var pC = (GeographicLib.SphericalEngine.coeff*)m_pSphericalHarmonic1;
-      var res = new SphericalCoefficients(pC);
+      var res = new SphericalCoefficients(Module1.AsSphericalCoeff(m_pSphericalHarmonic1));
       // Keeps the native object alive until the coefficient view has been built from it.
       GC.KeepAlive(this);
       return res;

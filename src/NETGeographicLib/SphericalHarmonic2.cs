@@ -37,17 +37,17 @@ namespace NETGeographicLib
       // The native object holds 3 coefficient sets of 32 bytes, then a and norm.
       if (m_pSphericalHarmonic2 != null)
       {
-        Module1.@delete(m_pSphericalHarmonic2, 112);
+        Module1.delete(m_pSphericalHarmonic2, 112);
 
-        m_pSphericalHarmonic2 = (GeographicLib.SphericalHarmonic2*)(0);
+        m_pSphericalHarmonic2 = null;
       }
       if (m_C != null)
       {
         Module1.DestroyVectorTable(m_C, m_numCoeffVectors);
         Module1.DestroyVectorTable(m_S, m_numCoeffVectors);
 
-        m_C = (std.DoubleVector**)(0);
-        m_S = (std.DoubleVector**)(0);
+        m_C = null;
+        m_S = null;
       }
     }
 
@@ -60,8 +60,7 @@ namespace NETGeographicLib
     public unsafe SphericalCoefficients
     Coefficients()
     {
-      var pC = (GeographicLib.SphericalEngine.coeff*)m_pSphericalHarmonic2;
-      var res = new SphericalCoefficients(pC);
+      var res = new SphericalCoefficients(Module1.AsSphericalCoeff(m_pSphericalHarmonic2));
       // Keeps this object, and so its native memory, reachable until the view is built.
       GC.KeepAlive(this);
       return res;

@@ -19,14 +19,12 @@ namespace NETGeographicLib
     private unsafe void
     FreeNative()
     {
-      GeographicLib.TransverseMercator* pTransverseMercator = m_pTransverseMercator;
-
       // The pointer is nulled after release, so repeated calls delete only once.
-      if (pTransverseMercator != null)
+      if (m_pTransverseMercator != null)
       {
-        Module1.@delete(pTransverseMercator, 192);
+        Module1.delete(m_pTransverseMercator, 192);
 
-        m_pTransverseMercator = (GeographicLib.TransverseMercator*)(0);
+        m_pTransverseMercator = null;
       }
     }
 
@@ -41,9 +39,9 @@ namespace NETGeographicLib
     {
       get
       {
-        // Reads the first double of the native object as the radius, so this depends on that
-        // object's field layout.
-        double result = *(double*)m_pTransverseMercator;
+        // The radius is the first double of the native object, so this depends on that object's
+        // field layout.
+        double result = Module1.GetTransverseMercatorRadius(m_pTransverseMercator);
         // Prevents finalization from freeing the native object before the read completes.
         GC.KeepAlive(this);
         return result;

@@ -12,14 +12,12 @@ namespace NETGeographicLib
     private unsafe void
     FreeNative()
     {
-      GeographicLib.TransverseMercatorExact* pTransverseMercatorExact = m_pTransverseMercatorExact;
-
       // Nulling the pointer after deletion makes any later call to this method do nothing.
-      if (pTransverseMercatorExact != null)
+      if (m_pTransverseMercatorExact != null)
       {
-        Module1.@delete(pTransverseMercatorExact, 256);
+        Module1.delete(m_pTransverseMercatorExact, 256);
 
-        m_pTransverseMercatorExact = (GeographicLib.TransverseMercatorExact*)(0);
+        m_pTransverseMercatorExact = null;
       }
     }
 
