@@ -193,8 +193,7 @@ internal partial class Module1
 
 	internal unsafe static int _atexit_m(delegate*<void> function)
 	{
-		nint address = (nint)function;
-		RegisterUninitializer((sender, args) => ((delegate*<void>)address)());
+		RegisterUninitializer((sender, args) => function());
 		return 0;
 	}
 
